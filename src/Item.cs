@@ -610,7 +610,7 @@ namespace Metrogue {
                             // corridor with no monster on it.
                             candidate = game.player.mapPosition + new IVector2(game.random.Next(-3,4),game.random.Next(-3,4));
                             if(candidate == game.player.mapPosition) continue;
-                            if(game.map[candidate] == (int)Tile.Floor || game.map[candidate] == (int)Tile.Corridor) {
+                            if(game.map[candidate] == (int)Map.Type.Room || game.map[candidate] == (int)Map.Type.Corridor) {
                                 if(game.getMonster(candidate) == null) {
                                     break;
                                 }
@@ -631,7 +631,7 @@ namespace Metrogue {
                         for(; loop > 0; loop--) {
                             candidate = game.player.mapPosition + new IVector2(game.random.Next(-3,4),game.random.Next(-3,4));
                             if(candidate == game.player.mapPosition) continue;
-                            if(game.map[candidate] == (int)Tile.Floor || game.map[candidate] == (int)Tile.Corridor) {
+                            if(game.map[candidate] == (int)Map.Type.Room || game.map[candidate] == (int)Map.Type.Corridor) {
                                 // Unlike the monster summon, this search needs a tile with no item
                                 // on it.
                                 if(game.getItem(candidate) == null) {

@@ -1030,7 +1030,7 @@ public class Manager : MonoBehaviour
         if(isShop)
         {
             game.SetEndPrompt(MyGame.Prompt.Shop);
-            game.player.items.Sort(new ItemIdComparer());
+            game.player.items.Sort(new Item());
         }
 
         pageList = new List<PageType>();
@@ -2808,7 +2808,7 @@ public class Manager : MonoBehaviour
         float whiteRate = 0f;
         Vector2 playerPosition = new Vector2(0f, 0f);
         Color playerColor = new Color(0f, 0f, 0f, 0f);
-        if(game.miniMap != MiniMap.None)
+        if(game.miniMap != MiniMap.Off)
         {
             int chipSize;
             // Chip size in pixels per tile, with the map's white blend for each minimap size. The

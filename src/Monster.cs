@@ -238,7 +238,7 @@ namespace Metrogue
 			}
 			else
 			{
-				if (game.gameMode == GameMode.Play)
+				if (game.gameMode == GameMode.Normal)
 				{
 					if (isAttacked)
 					{
@@ -582,7 +582,7 @@ namespace Metrogue
 			
 			if (!isAwake)
 			{
-				if (game.map[this.mapPosition] == Map.Corridor)
+				if (game.map[this.mapPosition] == (int)Map.Type.Corridor)
 					this.isAwake = true;
 				if (game.map.isMonsterActive(this.mapPosition))
 					this.isAwake = true;

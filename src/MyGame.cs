@@ -1682,7 +1682,7 @@ namespace Metrogue
 					for (int j = 0; j < count; ++j) {
 						if (player.hp < player.hpMax && player.food >= healRingFoodPerHp) {
 							player.food -= healRingFoodPerHp;
-							player.GetHp(1);
+							player.GetHp(1, false);
 						}
 					}
 				}

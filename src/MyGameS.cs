@@ -186,5 +186,55 @@ namespace Metrogue
 			r.drawPosition = myGame.drawPosition;
 			return r;
 		}
+
+		/// <summary>
+		/// FromMyGame backwards; the saved logs go to initialLogs, which Deploy replays into the log box.
+		/// </summary>
+		public MyGame ToMyGame()
+		{
+			var r = new MyGame();
+			r.gameName = gameName;
+			r.turnCount = turnCount;
+			r.floorLevel = floorLevel;
+			r.infoY = infoY;
+			r.infoEquipOn = infoEquipOn;
+			r.isRestClicked = isRestClicked;
+			r.gameMode = gameMode;
+			r.nextGameMode = nextGameMode;
+			r.gameModeFrame = gameModeFrame;
+			r.newFloorLevel = newFloorLevel;
+			r.isGameClear = isGameClear;
+			r.isOpenMenu = isOpenMenu;
+			r.isCloseMenu = isCloseMenu;
+			r.logSlideY = logSlideY;
+			r.playFrame = playFrame;
+			r.map = map;
+			r.doors = doors;
+			r.player = player;
+			r.targetMonster = targetMonster;
+			r.monsters = monsters;
+			r.hungryRate = hungryRate;
+			r.sleepRate = sleepRate;
+			r.rasterMask = rasterMask;
+			r.illusionEnable = illusionEnable;
+			r.illusionMonsters = illusionMonsters;
+			r.illusionItems = illusionItems;
+			r.viewPosition = viewPosition;
+			r.targetViewPosition = targetViewPosition;
+			r.viewport = viewport;
+			r.promptStartFlags = promptStartFlags;
+			r.promptEndFlags = promptEndFlags;
+			r.items = items;
+			r.shopItems = shopItems;
+			r.effects = effects;
+			r.throwItem = throwItem;
+			r.throwVelocity = throwVelocity;
+			r.throwByHand = throwByHand;
+			r.rodItemId = rodItemId;
+			r.summonPosition = summonPosition;
+			r.drawPosition = drawPosition;
+			r.initialLogs = logs2;
+			return r;
+		}
 	}
 }

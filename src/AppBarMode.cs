@@ -1,0 +1,8 @@
+namespace Metrogue
+{
+	public enum AppBarMode
+	{
+		Normal,
+		GameOver,
+	}
+}

@@ -1,0 +1,13 @@
+namespace Metrogue
+{
+	public enum TouchEventType
+	{
+		Press,
+		Release,
+		Tap,
+		DoubleTap,
+		Hold,
+		FreeDrag,
+		DragComplete,
+	}
+}
