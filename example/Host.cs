@@ -69,6 +69,8 @@ namespace Example
 			C("buttonCancelSlot", slots, "OnClickCancelOnSlotList");
 			C("buttonStartSlot", slots, "OnClickStartOnSlotList");
 			C("buttonCreateSlot", slots, "OnClickCreateOnSlotList");
+			// Manager holds no field for it, so its label is the scene's own and it is always enabled.
+			C("buttonEraseSlot", slots, "OnClickEraseOnSlotList", "Erase");
 			var dialog = F<RectTransform>("confirmDialog", slots);
 			F<Text>("confirmText", dialog);
 			C("buttonEraseDialog", dialog, "OnClickEraseOnConfirmDialog");
@@ -280,7 +282,8 @@ namespace Example
 			else if (!buttons.TryGetValue(method, out target)) { Console.WriteLine("no button for " + method); return; }
 			if (IsHidden(target.button)) { Console.WriteLine(method + ": hidden"); return; }
 			if (!target.button.interactable) { Console.WriteLine(method + ": disabled"); return; }
-			target.press();
+			try { target.press(); }
+			catch (Exception e) { Report(e); }
 			Frame();
 		}
 
@@ -372,7 +375,11 @@ namespace Example
 			}
 			if (o.GetComponent<ItemRow>() != null || o.GetComponent<SlotRow>() != null || o.GetComponent<StatusRow>() != null)
 			{
-				bool selected = cursors.TryGetValue(o.transform.parent, out var c) && c.cursor.activeInHierarchy && Math.Abs(c.position.anchoredPosition.y - ((RectTransform)o.transform).anchoredPosition.y) < 1f;
+				bool listed = cursors.TryGetValue(o.transform.parent, out var c);
+				// A menu row scrolled out of the 408-unit view is masked.
+				float top = -(((RectTransform)o.transform.parent).anchoredPosition.y + ((RectTransform)o.transform).anchoredPosition.y);
+				if (listed && o.GetComponent<ItemRow>() != null && (top <= -54f || top >= 408f)) { return; }
+				bool selected = listed && c.cursor.activeInHierarchy && Math.Abs(c.position.anchoredPosition.y - ((RectTransform)o.transform).anchoredPosition.y) < 1f;
 				string row = Texts(o);
 				if (row != string.Empty) { sb.Append(selected ? "> " : "  ").AppendLine(row); }
 				return;
@@ -442,11 +449,12 @@ namespace Example
 			return string.Join(" ", texts);
 		}
 
-		// A text on one line, marked when red (a warning), yellow (a selected option) or grey (dimmed).
+		// A text on one line, marked when red or reddish (a warning, a stat just fallen), green (a stat
+		// just risen), yellow (a selected option) or grey (dimmed).
 		static string Shown(Text t)
 		{
 			var c = t.color;
-			string mark = c == Color.red ? " (red)" : c == Color.yellow ? " *" : c.r == c.g && c.g == c.b && c.r < 0.6f ? " (grey)" : "";
+			string mark = c == Color.red || c.r > c.g && c.g == c.b ? " (red)" : c.g > c.r && c.g > c.b ? " (green)" : c == Color.yellow ? " *" : c.r == c.g && c.g == c.b && c.r < 0.6f ? " (grey)" : "";
 			return t.text.Replace("\n", " / ") + mark;
 		}
 
@@ -476,8 +484,12 @@ namespace Example
 		static object Invoke(object target, string method, params object[] args)
 		{
 			var info = target.GetType().GetMethod(method, Any, null, args.Select(a => a.GetType()).ToArray(), null);
-			return info?.Invoke(target, args);
+			try { return info?.Invoke(target, args); }
+			catch (TargetInvocationException e) { Report(e.InnerException); return null; }
 		}
+
+		// As Unity's console does: an exception in a handler or a frame is printed and play goes on.
+		static void Report(Exception e) => Console.WriteLine(e.GetType().Name + ": " + e.Message);
 
 		T Get<T>(string field) => (T)typeof(Manager).GetField(field, Any).GetValue(manager);
 

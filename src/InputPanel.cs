@@ -7,7 +7,7 @@ namespace Metrogue
 	/// <summary>
 	/// A touch area that turns the pointer's down, moves and up into TouchEvents: Press on down;
 	/// FreeDrag once the finger has left the press point, and on every move after; on up,
-	/// DragComplete then Release after a drag, otherwise Release then Tap, or DoubleTap when it
+	/// DragComplete alone after a drag, otherwise Release then Tap, or DoubleTap when it
 	/// follows a tap soon and near; Hold once for a press kept still.
 	/// </summary>
 	public class InputPanel : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IDragHandler
@@ -70,9 +70,10 @@ namespace Metrogue
 		{
 			Vector2 p = ToPanel(eventData.position);
 			isPress = false;
+			// A drag ends with its completion alone, so a flick glides on and a scrolled list keeps
+			// its selection.
 			if (isDrag) {
 				touchEventQueue.Enqueue(new TouchEvent(TouchEventType.DragComplete, p, lastDelta));
-				touchEventQueue.Enqueue(new TouchEvent(TouchEventType.Release, p, Vector2.zero));
 				return;
 			}
 			touchEventQueue.Enqueue(new TouchEvent(TouchEventType.Release, p, Vector2.zero));

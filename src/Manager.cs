@@ -1114,6 +1114,12 @@ public class Manager : MonoBehaviour
 
     void FixedUpdateGame()
     {
+        // Stats are captured before the step so that any rise or fall caused by this step's
+        // commands or by game.Update can be detected below.
+        int attackPoint = game.player.AttackPoint;
+        int armorClass = game.player.ArmorClass;
+        int agility = game.player.Agility;
+
         // Button handlers queue their work here, so game-state changes happen only inside the
         // fixed step and never in the middle of game.Update. A command can leave the game (for
         // example through ExitGame); the remaining commands are then dropped from this pass and
@@ -1124,12 +1130,6 @@ public class Manager : MonoBehaviour
             command();
             if(page != Page.Game) { return; }
         }
-
-        // Stats are captured before the step so that any rise or fall caused by this step's
-        // commands or by game.Update can be detected below.
-        int attackPoint = game.player.AttackPoint;
-        int armorClass = game.player.ArmorClass;
-        int agility = game.player.Agility;
 
         // ゲーム内部のメニューに関する処理
         if(game.isOpenMenu)
