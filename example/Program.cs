@@ -23,6 +23,8 @@ namespace Example
 				string line;
 				while (!host.isQuit && (line = input.ReadLine()) != null) { Console.Write(host.Run(line)); }
 			}
+			// The end of the input quits as the app would, which saves the settings.
+			if (!host.isQuit) { Console.Write(host.Run("quit")); }
 		}
 	}
 }
