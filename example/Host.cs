@@ -317,15 +317,15 @@ namespace Example
 		{
 			var panel = TouchPanel();
 			if (panel == null) { Console.WriteLine("no touch panel"); return; }
-			panel.OnPointerDown(Pointer(panel, x, y, 0f, 0f));
+			panel.OnPointerDown(Pointer(panel, x, y));
 			Frames(holdFrames);
 			int steps = dx == 0f && dy == 0f ? 0 : 6;
 			for (int i = 1; i <= steps; i++)
 			{
-				panel.OnDrag(Pointer(panel, x + dx * i / steps, y + dy * i / steps, dx / steps, dy / steps));
+				panel.OnDrag(Pointer(panel, x + dx * i / steps, y + dy * i / steps));
 				Frame();
 			}
-			panel.OnPointerUp(Pointer(panel, x + dx, y + dy, 0f, 0f));
+			panel.OnPointerUp(Pointer(panel, x + dx, y + dy));
 			Frame();
 		}
 
@@ -338,10 +338,10 @@ namespace Example
 		}
 
 		// The inverse of InputPanel's conversion: screen pixels from the panel's bottom-left, y up.
-		static PointerEventData Pointer(InputPanel panel, float x, float y, float dx, float dy)
+		static PointerEventData Pointer(InputPanel panel, float x, float y)
 		{
 			Vector2 size = Size(panel);
-			return new PointerEventData(null) { position = new Vector2(x + size.x / 2f, size.y - y), delta = new Vector2(dx, -dy) };
+			return new PointerEventData(null) { position = new Vector2(x + size.x / 2f, size.y - y) };
 		}
 
 		static Vector2 Size(InputPanel panel) => ((RectTransform)panel.transform).sizeDelta;

@@ -46,6 +46,5 @@ namespace Metrogue
 
 		public override bool Equals(object obj) => obj is Color32S c && c == this;
 		public override int GetHashCode() => (r << 24) | (g << 16) | (b << 8) | a;
-		public override string ToString() => "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")";
 	}
 }

@@ -27,10 +27,8 @@ namespace Metrogue
 		public static FVector2 operator +(Vector2 a, FVector2 b) => new FVector2(a.x + b.x, a.y + b.y);
 		public static FVector2 operator -(FVector2 a, FVector2 b) => new FVector2(a.x - b.x, a.y - b.y);
 		public static FVector2 operator -(FVector2 a, Vector2 b) => new FVector2(a.x - b.x, a.y - b.y);
-		public static FVector2 operator -(Vector2 a, FVector2 b) => new FVector2(a.x - b.x, a.y - b.y);
 		public static FVector2 operator -(FVector2 a) => new FVector2(-a.x, -a.y);
 		public static FVector2 operator *(FVector2 a, float k) => new FVector2(a.x * k, a.y * k);
-		public static FVector2 operator *(float k, FVector2 a) => new FVector2(a.x * k, a.y * k);
 		public static FVector2 operator /(FVector2 a, float k) => new FVector2(a.x / k, a.y / k);
 		public static bool operator ==(FVector2 a, FVector2 b) => a.x == b.x && a.y == b.y;
 		public static bool operator !=(FVector2 a, FVector2 b) => !(a == b);
@@ -40,6 +38,5 @@ namespace Metrogue
 
 		public override bool Equals(object obj) => obj is FVector2 v && v == this;
 		public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 1);
-		public override string ToString() => "(" + x + ", " + y + ")";
 	}
 }

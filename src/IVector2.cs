@@ -39,6 +39,5 @@ namespace Metrogue
 
 		public override bool Equals(object obj) => obj is IVector2 v && v == this;
 		public override int GetHashCode() => x * 65536 + y;
-		public override string ToString() => "(" + x + ", " + y + ")";
 	}
 }

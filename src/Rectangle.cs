@@ -42,7 +42,5 @@ namespace Metrogue
 			width += horizontalAmount * 2;
 			height += verticalAmount * 2;
 		}
-
-		public override string ToString() => "{" + x + ", " + y + ", " + width + ", " + height + "}";
 	}
 }

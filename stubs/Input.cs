@@ -5,10 +5,7 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        Backspace = 8,
-        Return = 13,
         Escape = 27,
-        Space = 32,
     }
 
     public static class Input

@@ -11,24 +11,12 @@ namespace UnityEngine
         string objectName;
         public virtual string name { get => objectName; set => objectName = value; }
 
-        public static GameObject Instantiate(GameObject original, Transform parent) => CloneHierarchy(original, parent, out _);
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            switch (original)
-            {
-                case GameObject go: return (T)(Object)CloneHierarchy(go, parent, out _);
-                case Component c:
-                    CloneHierarchy(c.gameObject, parent, out var map);
-                    return (T)map[c];
-                default: throw new NotSupportedException("Instantiate of " + original?.GetType().Name);
-            }
-        }
+        public static GameObject Instantiate(GameObject original, Transform parent) => CloneHierarchy(original, parent);
 
         // Clones the GameObject tree, then copies each component's fields, pointing references inside the tree at the clones.
-        static GameObject CloneHierarchy(GameObject original, Transform parent, out Dictionary<Object, Object> map)
+        static GameObject CloneHierarchy(GameObject original, Transform parent)
         {
-            map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
+            var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             var clone = CloneObjects(original, map);
             foreach (var pair in map)
             {
@@ -63,19 +51,14 @@ namespace UnityEngine
             return clone;
         }
 
-        // Like Unity's serializer: arrays, lists and [Serializable] game classes are copied, references into the
-        // cloned tree (also listeners whose target is in it) point at the clones, anything else is kept.
+        // Like Unity's serializer: lists and [Serializable] game classes are copied, references into the
+        // cloned tree point at the clones, anything else is kept.
         static object Remap(object value, Dictionary<Object, Object> map)
         {
             var type = value?.GetType();
             switch (value)
             {
                 case Object o: return map.TryGetValue(o, out var c) ? c : o;
-                case Delegate d: return d.Target is Object t && map.TryGetValue(t, out var nt) ? Delegate.CreateDelegate(type, nt, d.Method) : d;
-                case Array array when array.Rank == 1:
-                    var newArray = (Array)array.Clone();
-                    for (int i = 0; i < newArray.Length; i++) newArray.SetValue(Remap(newArray.GetValue(i), map), i);
-                    return newArray;
                 case IList list when type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>):
                     var newList = (IList)Activator.CreateInstance(type);
                     foreach (var item in list) newList.Add(Remap(item, map));

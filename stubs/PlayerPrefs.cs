@@ -12,21 +12,18 @@ namespace UnityEngine
         static string filePath;
         static Dictionary<string, object> values;
 
-        // The file (one "type<TAB>key<TAB>value" line per entry, type i/f/s); setting it makes the next access reload.
+        // The file (one "type<TAB>key<TAB>value" line per entry, type i/s); setting it makes the next access reload.
         public static string path
         {
-            get => filePath ??= Environment.GetEnvironmentVariable("UNITY_PLAYERPREFS") ?? "playerprefs.txt";
+            get => filePath ??= "playerprefs.txt";
             set { filePath = value; values = null; }
         }
 
         public static int GetInt(string key, int defaultValue) => Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static int GetInt(string key) => GetInt(key, 0);
         public static void SetInt(string key, int value) => Values[key] = value;
         public static string GetString(string key, string defaultValue) => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static string GetString(string key) => GetString(key, "");
         public static void SetString(string key, string value) => Values[key] = value ?? "";
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) => Values.Remove(key);
         public static void DeleteAll() => Values.Clear();
 
         public static void Save()
@@ -34,7 +31,7 @@ namespace UnityEngine
             var text = new StringBuilder();
             foreach (var pair in Values)
             {
-                string type = pair.Value switch { int => "i", float => "f", _ => "s" };
+                string type = pair.Value is int ? "i" : "s";
                 text.Append(type).Append('\t').Append(Escape(pair.Key)).Append('\t')
                     .Append(Escape(Convert.ToString(pair.Value, CultureInfo.InvariantCulture))).Append('\n');
             }
@@ -54,12 +51,7 @@ namespace UnityEngine
                 var parts = line.Split('\t');
                 if (parts.Length != 3) continue;
                 string key = Unescape(parts[1]), value = Unescape(parts[2]);
-                loaded[key] = parts[0] switch
-                {
-                    "i" => int.Parse(value, CultureInfo.InvariantCulture),
-                    "f" => float.Parse(value, CultureInfo.InvariantCulture),
-                    _ => value,
-                };
+                loaded[key] = parts[0] == "i" ? int.Parse(value, CultureInfo.InvariantCulture) : value;
             }
             return loaded;
         }

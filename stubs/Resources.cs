@@ -6,12 +6,9 @@ namespace UnityEngine
 {
     public static class Resources
     {
-        // Host/test hook: the folder to load from; null means "Resources" beside the program.
-        public static string root;
-
         public static T Load<T>(string path) where T : Object
         {
-            string file = Path.Combine(root ?? Path.Combine(AppContext.BaseDirectory, "Resources"), path);
+            string file = Path.Combine(AppContext.BaseDirectory, "Resources", path);
             string name = Path.GetFileName(path);
             if (typeof(T) == typeof(Sprite))
             {
@@ -25,9 +22,7 @@ namespace UnityEngine
             }
             if (typeof(T) == typeof(TextAsset))
             {
-                foreach (var extension in new[] { ".txt", ".tsv", ".json", ".bytes" })
-                    if (File.Exists(file + extension)) return new TextAsset(File.ReadAllText(file + extension)) { name = name } as T;
-                return null;
+                return File.Exists(file + ".tsv") ? new TextAsset(File.ReadAllText(file + ".tsv")) { name = name } as T : null;
             }
             if (typeof(T) == typeof(AudioClip))
                 return File.Exists(file + ".wav") || File.Exists(file + ".ogg") ? new AudioClip { name = name } as T : null;

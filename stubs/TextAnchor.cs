@@ -1,16 +1,9 @@
-// Stand-in for Unity's UnityEngine.TextAnchor: Unity's nine values in Unity's order.
+// Stand-in for Unity's UnityEngine.TextAnchor: the two values the game names.
 namespace UnityEngine
 {
     public enum TextAnchor
     {
-        UpperLeft,
-        UpperCenter,
-        UpperRight,
-        MiddleLeft,
-        MiddleCenter,
-        MiddleRight,
-        LowerLeft,
-        LowerCenter,
-        LowerRight,
+        MiddleCenter = 4,
+        LowerLeft = 6,
     }
 }

@@ -21,9 +21,7 @@ namespace UnityEngine
             set { position = value; if (this is RectTransform rt) rt.anchoredPosition = value; }
         }
 
-        public void SetParent(Transform newParent) => SetParent(newParent, true);
-
-        public void SetParent(Transform newParent, bool worldPositionStays)
+        public void SetParent(Transform newParent)
         {
             parent?.children.Remove(this);
             parent = newParent;
