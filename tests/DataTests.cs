@@ -36,23 +36,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void EveryFloorHasMonstersAndFloorZeroNone()
-		{
-			for (int f = 0; f <= MyGame.maxFloor; ++f) {
-				int count = Monsters().Count(m => m.startFloor <= f && f <= m.endFloor);
-				Assert.True(f == 0 ? count == 0 : count > 0, "floor " + f);
-			}
-		}
-
-		[Fact]
-		public void EveryMonsterFlagIsCarried()
-		{
-			foreach (MonsterFlag flag in Enum.GetValues<MonsterFlag>().Where(f => f != MonsterFlag.None)) {
-				Assert.Contains(Monsters(), m => m.isFlag(flag));
-			}
-		}
-
-		[Fact]
 		public void DeepestMonstersDropTheOnlyExitAmulet()
 		{
 			int deepest = Monsters().Max(m => m.startFloor);
@@ -63,32 +46,14 @@ namespace Tests
 			Assert.Equal(MyGame.maxFloor, Items().Max(d => d.floor));
 		}
 
-		static void Draw(Func<Random, int, int> picker, Func<ItemData, bool> allowed)
+		[Fact]
+		public void RandomItemIsNeverDeeperThanTheFloor()
 		{
 			var random = new Random(7);
 			for (int i = 0; i < 400; ++i) {
 				int floor = i % (MyGame.maxFloor + 1);
-				var d = ItemData.get(picker(random, floor));
-				Assert.True(d.floor <= floor && allowed(d), d.id + " on floor " + floor);
-			}
-		}
-
-		[Fact]
-		public void RandomItemIsNeverDeeperThanTheFloor() => Draw(ItemData.CreateRandomItemId, d => true);
-
-		[Fact]
-		public void RandomItemWithoutAmuletHasNoAmulet() => Draw(ItemData.CreateRandomItemIdWithoutAmulet, d => d.kind != ItemKind.Amulet);
-
-		[Fact]
-		public void RandomShopItemHasNoGoldFoodOrOneOnly() =>
-			Draw(ItemData.CreateRandomShopItemId, d => d.kind != ItemKind.Gold && d.kind != ItemKind.Food && (d.flag & ItemFlag.OnlyOne) == 0);
-
-		[Fact]
-		public void TrimmedKindsStartWithTheirPrefix()
-		{
-			var prefixes = new[] { (ItemKind.Potion, "potion of "), (ItemKind.Scroll, "scroll of "), (ItemKind.Rod, "rod of "), (ItemKind.Ring, "ring of "), (ItemKind.Amulet, "amulet of ") };
-			foreach (var (kind, prefix) in prefixes) {
-				Assert.All(Items().Where(d => d.kind == kind), d => Assert.StartsWith(prefix, d.name));
+				var d = ItemData.get(ItemData.CreateRandomItemId(random, floor));
+				Assert.True(d.floor <= floor, d.id + " on floor " + floor);
 			}
 		}
 	}

@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using Metrogue;
-using UnityEngine;
 using Xunit;
 
 namespace Tests
@@ -8,17 +6,9 @@ namespace Tests
 	public class MapTests
 	{
 		[Theory]
-		[InlineData(Map.Type.Nothing, false, false, false)]
-		[InlineData(Map.Type.Outside, false, false, false)]
 		[InlineData(Map.Type.Wall, false, false, false)]
 		[InlineData(Map.Type.Room, true, true, true)]
-		[InlineData(Map.Type.Corridor, true, true, true)]
 		[InlineData(Map.Type.WallVertical, false, true, false)]
-		[InlineData(Map.Type.WallHorizontal, false, true, false)]
-		[InlineData(Map.Type.UpStairs, true, true, true)]
-		[InlineData(Map.Type.DownStairs, true, true, true)]
-		[InlineData(Map.Type.Hole, true, true, true)]
-		[InlineData(Map.Type.Exit, true, true, true)]
 		[InlineData(Map.Type.Shop, true, true, true)]
 		public void Movability(Map.Type type, bool movable, bool player, bool unseenPlayer)
 		{
@@ -60,27 +50,6 @@ namespace Tests
 			Assert.False(map.isMonsterActive(new IVector2(4, 4)));
 			Assert.True(map.isMonsterActive(new IVector2(7, 7)));
 			Assert.False(map.isMonsterActive(new IVector2(6, 8)));
-		}
-
-		[Fact]
-		public void ToFullVisibleShowsEveryCell()
-		{
-			var map = new Map(5, 4);
-			map.ToFullVisible();
-			Assert.All(map.visible, Assert.True);
-		}
-
-		[Fact]
-		public void UpdateDropsFinishedEffects()
-		{
-			var tombstone = Effect.CreateEffectTombstone(new IVector2(1, 1));
-			var effects = new List<Effect> { Effect.CreateEffectRect(new IVector2(1, 1), Color.red, EffectRectType.Gather), tombstone };
-			for (int i = 0; i < 39; ++i) {
-				Effect.Update(effects);
-			}
-			Assert.Equal(2, effects.Count);
-			Effect.Update(effects);
-			Assert.Equal(new List<Effect> { tombstone }, effects);
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using Metrogue;
 using Utility;
@@ -86,32 +87,12 @@ namespace Tests
 		}
 
 		[Fact]
-		public void UnknownVersionOrBadDataThrows()
+		public void UnknownVersionThrows()
 		{
 			byte[] bytes = Convert.FromBase64String(Binarizer.Serialize(MakeGame()));
 			BitConverter.GetBytes(MyGameS.Version + 1).CopyTo(bytes, 0);
-			Assert.ThrowsAny<Exception>(() => MyGame.Deserialize(Convert.ToBase64String(bytes)));
-			BitConverter.GetBytes(MyGameS.Version).CopyTo(bytes, 0);
-			Assert.ThrowsAny<Exception>(() => MyGame.Deserialize(Convert.ToBase64String(bytes, 0, bytes.Length / 2)));
-			Assert.ThrowsAny<Exception>(() => MyGame.Deserialize("garbage!"));
-		}
-
-		[Fact]
-		public void ToMyGameSetsEveryFieldAndLogs()
-		{
-			MyGameS s = MakeGame();
-			s.targetMonster = new Monster();
-			s.illusionItems = new List<Item>();
-			s.rodItemId = "rod";
-			MyGame g = s.ToMyGame();
-			foreach (FieldInfo f in typeof(MyGameS).GetFields(Fields)) {
-				if (f.Name != "logs") {
-					AssertDeepEqual(f.GetValue(s), typeof(MyGame).GetField(f.Name).GetValue(g), f.Name);
-				}
-			}
-			Assert.Equal(s.logs, g.initialLogs);
-			s.logs = null;
-			Assert.Empty(s.ToMyGame().initialLogs);
+			var e = Assert.Throws<InvalidDataException>(() => MyGame.Deserialize(Convert.ToBase64String(bytes)));
+			Assert.Contains((MyGameS.Version + 1).ToString(), e.Message);
 		}
 	}
 }

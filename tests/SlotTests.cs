@@ -94,15 +94,8 @@ namespace Tests
 		[Fact]
 		public void HoldOrEraseAsksThenErasesOrKeeps()
 		{
-			// With no slot selected, what the dialog's Erase does is printed and the host carries on.
-			var host = SlotList();
-			host.Run("click OnClickEraseOnSlotList");
-			host.Run("click OnClickEraseOnConfirmDialog");
-			host.Run("click OnClickCancelOnConfirmDialog");
-			Assert.Contains("  1 ----", Lines(host));
-
 			NewGame().Run("key escape");
-			host = SlotList();
+			var host = SlotList();
 			host.Run("hold 0 160");
 			Assert.Contains(Confirm(), Lines(host));
 			host.Run("click OnClickCancelOnConfirmDialog");

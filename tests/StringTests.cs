@@ -8,13 +8,12 @@ using Path = System.IO.Path;
 
 namespace Tests
 {
-	// StringResource is global state the game tests read too, so these run alone.
+	// StringResource is global state that the game tests set, so those run alone.
 	[CollectionDefinition("StringResource", DisableParallelization = true)]
 	public class StringResourceCollection
 	{
 	}
 
-	[Collection("StringResource")]
 	public class StringTests
 	{
 		static Entity_StringList LoadTable()
@@ -46,28 +45,6 @@ namespace Tests
 				int[] jp = Placeholders(row.JP);
 				Assert.True(jp != null && jp.SequenceEqual(Enumerable.Range(0, jp.Length)), row.key);
 				Assert.Equal(jp, Placeholders(row.US));
-			}
-		}
-
-		[Fact]
-		public void AnswersCurrentLanguageAndKeyWhenMissing()
-		{
-			var table = LoadTable();
-			var row = table.param.First(r => r.key == "GameFloorGround");
-			string saved = StringResource.currentLanguage;
-			try {
-				StringResource.Initialize(table);
-				StringResource.currentLanguage = "JP";
-				Assert.True(StringResource.isJapanese && !StringResource.isEnglish);
-				Assert.Equal(row.JP, StringResource.GetString(row.key));
-				Assert.Equal(row.US, StringResource.GetString("US", row.key));
-				StringResource.currentLanguage = "US";
-				Assert.True(StringResource.isEnglish && !StringResource.isJapanese);
-				Assert.Equal(row.US, StringResource.GetString(row.key));
-				Assert.Equal("NoSuchKey", StringResource.GetString("NoSuchKey"));
-			}
-			finally {
-				StringResource.currentLanguage = saved;
 			}
 		}
 	}

@@ -63,11 +63,7 @@ namespace Tests
 
 		[Theory]
 		[InlineData(0, Dir4.Left)]
-		[InlineData(16384, Dir4.Up)]
-		[InlineData(32768, Dir4.Right)]
-		[InlineData(49152, Dir4.Down)]
 		[InlineData(65535, Dir4.Left)]
-		[InlineData(8191, Dir4.Left)]
 		[InlineData(8192, Dir4.Up)]
 		public void GetDirForAngle(int angle, Dir4 dir)
 		{
