@@ -21,9 +21,7 @@ namespace UnityEngine
                 return sprite as T;
             }
             if (typeof(T) == typeof(TextAsset))
-            {
                 return File.Exists(file + ".tsv") ? new TextAsset(File.ReadAllText(file + ".tsv")) { name = name } as T : null;
-            }
             if (typeof(T) == typeof(AudioClip))
                 return File.Exists(file + ".wav") || File.Exists(file + ".ogg") ? new AudioClip { name = name } as T : null;
             return null;
