@@ -581,11 +581,11 @@ namespace Metrogue {
                         foreach(Item item in game.player.items) {
                             if(item.isEquip && item.revision < 0) {
                                 cursedItemNum++;
-                                // Each cursed equipped item is cleared when roll + (Luck/100 -
+                                // Each cursed equipped item is cleared when roll - (Luck/100 -
                                 // 0.5)*0.2 < 0.8. At Luck 50 that is an 80% chance, and each 10
-                                // Luck moves it by 2 points. On success the curse flips to a bonus
+                                // Luck raises it by 2 points. On success the curse flips to a bonus
                                 // of the same size, so -2 becomes +2.
-                                if(game.random.NextDouble() + (game.player.LuckPoint / 100.0f - 0.5f) * 0.2f < 0.8) {
+                                if(game.random.NextDouble() - (game.player.LuckPoint / 100.0f - 0.5f) * 0.2f < 0.8) {
                                     game.AddLog(string.Format(StringResource.GetString("GameItemDispelSuccess"),item.Name));
                                     item.revision = -item.revision;
                                     dispelledItemNum++;

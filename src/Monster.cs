@@ -100,17 +100,17 @@ namespace Metrogue
 			color = Color.red;
 			if (hp <= 0) {
 				hp = 0;
-				Dead();
+				Dead(false);
 				SoundManager.instance.PlaySe(Se.hit3);
 			}
 		}
 
-		public void Dead()
+		public void Dead(bool isPoisonDeath)
 		{
 			isDead = true;
 			deadFrame = 0;
 			leftBottomText = string.Empty;
-			if (isPoisoned)
+			if (isPoisonDeath)
 			{
 				game.AddLog(string.Format(StringResource.GetString("MonsterDied"), Name));
 			}
@@ -126,7 +126,7 @@ namespace Metrogue
 			var itemHere = game.getItem(mapPosition);
 			var isDrop = (itemHere == null);
 			// Nothing drops on map cells 0, 1 or 2, on a door, or on a cell that already holds an
-			// item.
+			// item, but a stolen item is given back even there.
 			if (game.map[mapPosition] == 0 || game.map[mapPosition] == 1 || game.map[mapPosition] == 2)
 				isDrop = false;
 			else
@@ -142,7 +142,7 @@ namespace Metrogue
 				}
 			}
 
-			if (isDrop)
+			if (isDrop || stolenItem != null)
 			{
 				// A stolen item is always given back in full, with its count and revision, and
 				// this replaces the normal drop.
@@ -600,7 +600,7 @@ namespace Metrogue
 				if (hp <= 0)
 				{
 					hp = 0;
-					Dead();
+					Dead(true);
 					return false;
 				}
 			}

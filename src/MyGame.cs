@@ -724,7 +724,7 @@ namespace Metrogue
 						}
 					}
 					if (!isUnderground && floorLevel == 0) {
-						map[map.UpStairsPosition] = (byte)Map.Type.Hole;
+						map[map.DownStairsPosition] = (byte)Map.Type.Hole;
 					}
 					else {
 						map[map.DownStairsPosition] = (byte)Map.Type.DownStairs;

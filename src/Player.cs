@@ -1253,7 +1253,7 @@ namespace Metrogue
             // The push offset becomes the attack's lunge vector and is added into moveDelta, so
             // the sprite keeps its drawn position while localPosition resets to the tile centre.
             this.targetVector = this.localPosition;
-            this.moveDelta = this.targetVector;
+            this.moveDelta += this.targetVector;
             this.localPosition = Vector2.zero;
         }
 

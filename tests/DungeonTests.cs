@@ -218,6 +218,9 @@ namespace Tests
 			host.Frames(30);
 			Step(host, d);
 			Assert.Contains(F("AttackMonsterDamage", rat.Name, 3 - rat.hp), Log(host));
+			// Still poisoned, it is the player's blow that kills it and gives the experience.
+			rat.hp = 1;
+			rat.isPoisoned = true;
 			for (int i = 0; i < 10 && !rat.isDead; ++i) {
 				Step(host, d);
 			}
@@ -260,6 +263,23 @@ namespace Tests
 				seen = signs.Select((sign, k) => seen[k] || Log(host).Any(sign)).ToArray();
 			}
 			Assert.DoesNotContain(false, seen);
+		}
+
+		[Fact]
+		public void AThiefKilledOnAnItemGivesBackWhatItStole()
+		{
+			var host = Game(-1, 5);
+			var c = G.player.mapPosition;
+			var d = Beside(c);
+			var thief = AddMonster(c, Id(MonsterFlag.Steal));
+			thief.hp = 1;
+			AddItem("food", 10, c);
+			thief.stolenItem = AddItem("pQuick", 2);
+			G.player.items.Remove(thief.stolenItem);
+			for (int i = 0; i < 10 && !thief.isDead; ++i) {
+				Step(host, d);
+			}
+			Assert.Contains(G.items, i => i.id == "pQuick" && i.count == 2 && i.mapPosition == c);
 		}
 
 		[Fact]

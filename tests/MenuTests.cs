@@ -208,6 +208,22 @@ namespace Tests
 			host.Run("click OnClickEquip");
 			Assert.False(strong.isEquip);
 			Assert.Contains(S("GameNotChangeCursed"), Log(host));
+
+			// With no gold luck is 80, which helps: a roll of 0.79 counts as 0.73 and lifts both curses.
+			Give(game, "sDispel");
+			game.player.gold = 0;
+			game.random = new Roll();
+			// Closed and opened again, the menu lists the scroll.
+			Open(host);
+			Open(host);
+			Tap(host, 7);
+			host.Run("click OnClickUse");
+			Assert.Equal((1, 1), (endure.revision, judge.revision));
+		}
+
+		class Roll : Random
+		{
+			protected override double Sample() => 0.79;
 		}
 
 		[Fact]
