@@ -2059,7 +2059,10 @@ public class Manager : MonoBehaviour
 
     public void OnClickEraseOnSlotList()
     {
-        OpenConfirmDialog();
+        if(slotIndex >= 0)
+        {
+            OpenConfirmDialog();
+        }
     }
 
     public void OnClickCancelOnSlotList()

@@ -94,8 +94,13 @@ namespace Tests
 		[Fact]
 		public void HoldOrEraseAsksThenErasesOrKeeps()
 		{
-			NewGame().Run("key escape");
+			// With no slot chosen, Erase asks nothing.
 			var host = SlotList();
+			host.Run("click OnClickEraseOnSlotList");
+			Assert.DoesNotContain(string.Format(StringResource.GetString("SlotListConfirm"), 0), Lines(host));
+
+			NewGame().Run("key escape");
+			host = SlotList();
 			host.Run("hold 0 160");
 			Assert.Contains(Confirm(), Lines(host));
 			host.Run("click OnClickCancelOnConfirmDialog");
