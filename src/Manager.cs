@@ -2512,7 +2512,8 @@ public class Manager : MonoBehaviour
                 return;
             }
             // When Use returns true, the menu closes, so the list is not redrawn here. One item is
-            // consumed from the stack, or the whole entry is removed.
+            // consumed from the stack, or the whole entry is removed; the turn that Use may end can
+            // already have taken other entries, so it is removed by itself, not by its index.
             bool isClose = item.Use();
             if(item.count > 1)
             {
@@ -2521,7 +2522,7 @@ public class Manager : MonoBehaviour
             }
             else
             {
-                game.player.items.RemoveAt(itemIndex);
+                game.player.items.Remove(item);
                 if(!isClose) { UpdateItemMenu(false); }
             }
             if(isClose)

@@ -126,7 +126,8 @@ namespace Metrogue
 			var itemHere = game.getItem(mapPosition);
 			var isDrop = (itemHere == null);
 			// Nothing drops on map cells 0, 1 or 2, on a door, or on a cell that already holds an
-			// item, but a stolen item is given back even there.
+			// item, but a stolen item is given back even there: under the player when the thief
+			// died inside a wall.
 			if (game.map[mapPosition] == 0 || game.map[mapPosition] == 1 || game.map[mapPosition] == 2)
 				isDrop = false;
 			else
@@ -148,7 +149,7 @@ namespace Metrogue
 				// this replaces the normal drop.
 				if (stolenItem != null)
 				{
-					var createItem = game.CreateItem(mapPosition, ItemData.getItemId(stolenItem.id), 0, false);
+					var createItem = game.CreateItem(Map.isMovable(game.map[mapPosition]) ? mapPosition : game.player.mapPosition, ItemData.getItemId(stolenItem.id), 0, false);
 					createItem.count = stolenItem.count;
 					createItem.revision = stolenItem.revision;
 					game.items.Add(createItem);

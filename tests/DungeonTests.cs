@@ -280,6 +280,19 @@ namespace Tests
 				Step(host, d);
 			}
 			Assert.Contains(G.items, i => i.id == "pQuick" && i.count == 2 && i.mapPosition == c);
+
+			// One that dies of poison inside a wall gives it back under the player.
+			var wall = Dir4Vector.vectors.Select(v => G.player.mapPosition + v).First(p => G.map[p] == (int)Map.Type.Wall);
+			thief = AddMonster(wall, Enumerable.Range(0, MonsterData.MonsterCount).First(i => MonsterData.get(i).isFlag(MonsterFlag.Steal) && MonsterData.get(i).isFlag(MonsterFlag.Through)));
+			thief.hp = 1;
+			thief.isPoisoned = true;
+			thief.stolenItem = AddItem("pPower", 1);
+			G.player.items.Remove(thief.stolenItem);
+			for (int i = 0; i < 10 && !thief.isDead; ++i) {
+				Tap2(host);
+			}
+			host.Frames(30);
+			Assert.Contains(G.player.items, i => i.id == "pPower");
 		}
 
 		[Fact]

@@ -103,6 +103,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AScrollThatEndsTheTurnIsTheItemTakenFromTheBag()
+		{
+			var host = Start(out var game);
+			game.player.items.RemoveAll(i => i.itemKind == ItemKind.Potion);
+			Give(game, "pUnPoison");
+			var scroll = Give(game, "sMap");
+			var heal = Give(game, "pHeal", 3);
+			Give(game, "oPotion", revision: 3, equip: true);
+			game.player.isPoisoned = true;
+			Open(host);
+			// The turn the scroll ends lets the ring drink the antidote above it.
+			Tap(host, 4);
+			host.Run("click OnClickUse");
+			Assert.False(game.player.isPoisoned);
+			Assert.DoesNotContain(scroll, game.player.items);
+			Assert.Equal(3, heal.count);
+			Assert.Contains(heal, game.player.items);
+		}
+
+		[Fact]
 		public void ShopRefusesTheUnseenThenBuysSellsAndIdentifies()
 		{
 			var host = Start(out var game);
