@@ -2264,7 +2264,7 @@ public class Manager : MonoBehaviour
                 game.gameMode = GameMode.Normal;
                 CloseItemMenu();
             }
-            else if(game.gameMode == GameMode.Normal || game.gameMode == GameMode.ItemMenuClose)
+            else if(game.gameMode == GameMode.Normal || (game.gameMode == GameMode.ItemMenuClose && game.nextGameMode == GameMode.Normal))
             {
                 if(!game.player.isDead && !game.player.isSleep)
                 {
@@ -2341,8 +2341,9 @@ public class Manager : MonoBehaviour
     void ExitGame()
     {
         game.isCloseMenu = false;
-        // A menu left open is closed before saving so the save does not hold a menu mode.
-        if(isMenuOpened) { game.gameMode = GameMode.Normal; }
+        // A menu left open is closed before saving so the save does not hold a menu mode; one that
+        // is closing keeps its mode, which Deploy turns into the action it closed for.
+        if(isMenuOpenAndOpening) { game.gameMode = GameMode.Normal; }
         game.Save();
         UpdateCurrentSlot();
         ChangePage(Page.SlotList);

@@ -123,6 +123,27 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AThrowIsNotLostToMenuOrBackWhileTheMenuCloses()
+		{
+			var host = Start(out var game);
+			foreach (var line in new[] { "click OnClickMenu", "key escape" }) {
+				Give(game, "wJavelin");
+				int turn = game.turnCount;
+				Open(host);
+				Tap(host, 5);
+				host.Run("click OnClickThrow");
+				host.Frames(5);
+				host.Run(line);
+				if (line == "key escape") {
+					host.Run("click OnClickStartOnSlotList");
+					game = Manager.game;
+				}
+				host.Frames(200);
+				Assert.True(game.turnCount > turn && game.throwItem == null, line);
+			}
+		}
+
+		[Fact]
 		public void ShopRefusesTheUnseenThenBuysSellsAndIdentifies()
 		{
 			var host = Start(out var game);
