@@ -214,17 +214,17 @@ namespace Metrogue
             {
                 // After clearing the game, food is no longer shown as a warning; isHungry ignores
                 // food then too.
-                if (ActiveTile.game.isGameClear)
+                if (game.isGameClear)
                 {
                     return Color.white;
                 }
 
-                if (ActiveTile.game.player.food == 0)
+                if (game.player.food == 0)
                 {
                     return Color.red;
                 }
 
-                if (ActiveTile.game.player.food < 100)
+                if (game.player.food < 100)
                 {
                     return new Color(0.8f, 0.7f, 0.0f);
                 }
@@ -265,7 +265,7 @@ namespace Metrogue
 
         public bool isHungry
         {
-            get { return !ActiveTile.game.isGameClear && (this.food <= 0); }
+            get { return !game.isGameClear && (this.food <= 0); }
         }
 
         public void SetInitialParam()
@@ -279,24 +279,24 @@ namespace Metrogue
 
             // Starting kit: 3 heal and 3 antidote potions, plus a club, leather armour and shield
             // already equipped. The opening log lines are added in reverse display order.
-            ActiveTile.game.player.items.Add(ActiveTile.game.CreateItem(new IVector2(), ItemData.getItemId("pHeal"), 3, false));
-            ActiveTile.game.player.items.Add(ActiveTile.game.CreateItem(new IVector2(), ItemData.getItemId("pUnPoison"), 3, false));
+            game.player.items.Add(game.CreateItem(new IVector2(), ItemData.getItemId("pHeal"), 3, false));
+            game.player.items.Add(game.CreateItem(new IVector2(), ItemData.getItemId("pUnPoison"), 3, false));
 
-            Item item = ActiveTile.game.CreateItem(new IVector2(), ItemData.getItemId("wClub"), 1, true);
+            Item item = game.CreateItem(new IVector2(), ItemData.getItemId("wClub"), 1, true);
             item.isEquip = true;
-            ActiveTile.game.player.items.Add(item);
+            game.player.items.Add(item);
 
-            Item item2 = ActiveTile.game.CreateItem(new IVector2(), ItemData.getItemId("arLeather"), 1, true);
+            Item item2 = game.CreateItem(new IVector2(), ItemData.getItemId("arLeather"), 1, true);
             item2.isEquip = true;
-            ActiveTile.game.player.items.Add(item2);
+            game.player.items.Add(item2);
 
-            Item item3 = ActiveTile.game.CreateItem(new IVector2(), ItemData.getItemId("shLeather"), 1, true);
+            Item item3 = game.CreateItem(new IVector2(), ItemData.getItemId("shLeather"), 1, true);
             item3.isEquip = true;
-            ActiveTile.game.player.items.Add(item3);
+            game.player.items.Add(item3);
 
-            ActiveTile.game.AddLog("  " + StringResource.GetString("GameOpening2"));
-            ActiveTile.game.AddLog(" " + string.Format(StringResource.GetString("GameOpening1"), ActiveTile.game.player.name));
-            ActiveTile.game.AddLog(StringResource.GetString("GameOpening0"));
+            game.AddLog("  " + StringResource.GetString("GameOpening2"));
+            game.AddLog(" " + string.Format(StringResource.GetString("GameOpening1"), game.player.name));
+            game.AddLog(StringResource.GetString("GameOpening0"));
         }
 
         public List<string> StatusText
@@ -361,7 +361,7 @@ namespace Metrogue
 
         public int AttackPointThrow
         {
-            get { return this.getAttackPoint(ActiveTile.game.throwItem); }
+            get { return this.getAttackPoint(game.throwItem); }
         }
 
         /// <summary>
@@ -665,7 +665,7 @@ namespace Metrogue
             // is under 8 units.
             this.dispDir += dd / 8;
 
-            ActiveTile.game.map.ToVisible(this.mapPosition);
+            game.map.ToVisible(this.mapPosition);
 
             // The death sequence runs on frame counts. At 180 the player either resurrects or gets
             // the tombstone; at 360 the end line is logged. Alpha fades from 1 to 0 over the first
@@ -684,29 +684,29 @@ namespace Metrogue
                     {
                         this.items.Remove(resItem);
 
-                        ActiveTile.game.AddLog("  " + StringResource.GetString("GameResurrect1"));
-                        ActiveTile.game.AddLog(string.Format(StringResource.GetString("GameResurrect0"), resItem.Name));
+                        game.AddLog("  " + StringResource.GetString("GameResurrect1"));
+                        game.AddLog(string.Format(StringResource.GetString("GameResurrect0"), resItem.Name));
 
                         this.hp = 1;
                         this.alpha = 1.0f;
 
-                        ActiveTile.game.effects.Add(Effect.CreateEffectRect(ActiveTile.game.player.mapPosition, Color.white, EffectRectType.Gather));
+                        game.effects.Add(Effect.CreateEffectRect(game.player.mapPosition, Color.white, EffectRectType.Gather));
 
-                        ActiveTile.game.ClearGestures();
+                        game.ClearGestures();
                         // Returns before the fade line below, which would otherwise set alpha to 0
                         // for deadFrame 180 and undo the alpha of 1.0 just restored.
                         return;
                     }
                     else
                     {
-                        ActiveTile.game.effects.Add(Effect.CreateEffectTombstone(ActiveTile.game.player.mapPosition));
-                        ActiveTile.game.appBarMode = AppBarMode.GameOver;
+                        game.effects.Add(Effect.CreateEffectTombstone(game.player.mapPosition));
+                        game.appBarMode = AppBarMode.GameOver;
                     }
                 }
 
                 if (this.deadFrame == 360)
                 {
-                    ActiveTile.game.AddLog("                    - THE END -");
+                    game.AddLog("                    - THE END -");
                 }
 
                 this.alpha = 1.0f - (this.deadFrame / 180.0f);
@@ -807,8 +807,8 @@ namespace Metrogue
             {
                 if (--this.tempApTurn == 0)
                 {
-                    ActiveTile.game.AddLog(StringResource.GetString("GameExpireUpAP"));
-                    ActiveTile.game.isUpdateInfoWindow = true;
+                    game.AddLog(StringResource.GetString("GameExpireUpAP"));
+                    game.isUpdateInfoWindow = true;
                 }
             }
 
@@ -816,8 +816,8 @@ namespace Metrogue
             {
                 if (--this.tempAcTurn == 0)
                 {
-                    ActiveTile.game.AddLog(StringResource.GetString("GameExpireUpAC"));
-                    ActiveTile.game.isUpdateInfoWindow = true;
+                    game.AddLog(StringResource.GetString("GameExpireUpAC"));
+                    game.isUpdateInfoWindow = true;
                 }
             }
 
@@ -825,8 +825,8 @@ namespace Metrogue
             {
                 if (--this.tempAgTurn == 0)
                 {
-                    ActiveTile.game.AddLog(StringResource.GetString("GameExpireUpAG"));
-                    ActiveTile.game.isUpdateInfoWindow = true;
+                    game.AddLog(StringResource.GetString("GameExpireUpAG"));
+                    game.isUpdateInfoWindow = true;
                 }
             }
         }
@@ -839,72 +839,72 @@ namespace Metrogue
             double rate = this.LuckPoint / 100.0 / 20.0;
 
             // The oUnsleep ring wakes the player at once with no roll. Waking also ends illusion.
-            if (this.isSleep && ActiveTile.game.player.isEquipRing("oUnsleep"))
+            if (this.isSleep && game.player.isEquipRing("oUnsleep"))
             {
                 this.isSleep = false;
                 this.isIllusion = false;
-                ActiveTile.game.AddLog(StringResource.GetString("GameResumeNod"));
+                game.AddLog(StringResource.GetString("GameResumeNod"));
                 return;
             }
 
-            if (this.isSleep && (ActiveTile.game.random.NextDouble() < rate))
+            if (this.isSleep && (game.random.NextDouble() < rate))
             {
                 this.isSleep = false;
                 this.isIllusion = false;
-                ActiveTile.game.AddLog(StringResource.GetString("GameResumeSleep"));
+                game.AddLog(StringResource.GetString("GameResumeSleep"));
                 return;
             }
 
-            if (this.isParalyzed && (ActiveTile.game.random.NextDouble() < rate))
+            if (this.isParalyzed && (game.random.NextDouble() < rate))
             {
                 this.isParalyzed = false;
-                ActiveTile.game.AddLog(StringResource.GetString("GameResumeParalyzed"));
+                game.AddLog(StringResource.GetString("GameResumeParalyzed"));
                 return;
             }
 
-            if (this.isPoisoned && (ActiveTile.game.random.NextDouble() < rate))
+            if (this.isPoisoned && (game.random.NextDouble() < rate))
             {
                 this.isPoisoned = false;
-                ActiveTile.game.AddLog(StringResource.GetString("GameResumePoisoned"));
+                game.AddLog(StringResource.GetString("GameResumePoisoned"));
                 return;
             }
 
-            if (this.isConfused && (ActiveTile.game.random.NextDouble() < rate))
+            if (this.isConfused && (game.random.NextDouble() < rate))
             {
                 this.isConfused = false;
-                ActiveTile.game.AddLog(StringResource.GetString("GameResumeConfused"));
+                game.AddLog(StringResource.GetString("GameResumeConfused"));
                 return;
             }
 
-            if (this.isIllusion && (ActiveTile.game.random.NextDouble() < rate))
+            if (this.isIllusion && (game.random.NextDouble() < rate))
             {
                 this.isIllusion = false;
-                ActiveTile.game.AddLog(StringResource.GetString("GameResumeIllusion"));
+                game.AddLog(StringResource.GetString("GameResumeIllusion"));
                 return;
             }
 
-            if (this.isSealed && (ActiveTile.game.random.NextDouble() < rate))
+            if (this.isSealed && (game.random.NextDouble() < rate))
             {
                 this.isSealed = false;
-                ActiveTile.game.AddLog(StringResource.GetString("GameResumeSealed"));
+                game.AddLog(StringResource.GetString("GameResumeSealed"));
                 return;
             }
 
-            if (this.isSlow && (ActiveTile.game.random.NextDouble() < rate))
+            if (this.isSlow && (game.random.NextDouble() < rate))
             {
                 this.isSlow = false;
-                ActiveTile.game.AddLog(StringResource.GetString("GameResumeSlow"));
+                game.AddLog(StringResource.GetString("GameResumeSlow"));
                 return;
             }
 
-            if (this.isFast && (ActiveTile.game.random.NextDouble() < rate))
+            if (this.isFast && (game.random.NextDouble() < rate))
             {
                 this.isFast = false;
-                ActiveTile.game.AddLog(StringResource.GetString("GameResumeFast"));
+                game.AddLog(StringResource.GetString("GameResumeFast"));
                 return;
             }
 
-            if (this.isInvisible && (ActiveTile.game.random.NextDouble() < rate))
+            if (this.isInvisible && (game.random.NextDouble() < rate))
             {
                 this.isInvisible = false;
 
@@ -912,8 +912,8 @@ namespace Metrogue
                 // oUnseen ring keeps them unseen, so no message is shown.
                 if (!this.isUnseen)
                 {
-                    ActiveTile.game.AddLog(StringResource.GetString("GameResumeInvisible"));
-                    ActiveTile.game.isUpdateInfoWindow = true;
+                    game.AddLog(StringResource.GetString("GameResumeInvisible"));
+                    game.isUpdateInfoWindow = true;
                 }
 
                 return;
@@ -927,7 +927,7 @@ namespace Metrogue
                 return;
             }
 
-            int index = ActiveTile.game.random.Next(this.items.Count);
+            int index = game.random.Next(this.items.Count);
             Item lostItem = this.items[index];
 
             // An equipped pick is not replaced by a reroll, so the call can drop nothing.
@@ -938,7 +938,7 @@ namespace Metrogue
 
             this.items.Remove(lostItem);
 
-            ActiveTile.game.AddLog(string.Format(StringResource.GetString("GameLostItem"), ItemData.get(lostItem.itemId).name));
+            game.AddLog(string.Format(StringResource.GetString("GameLostItem"), ItemData.get(lostItem.itemId).name));
 
             return;
         }
@@ -948,21 +948,21 @@ namespace Metrogue
             // An unseen player is drawn as an outline only.
             this.isOutline = this.isUnseen;
 
-            if (ActiveTile.game.gameMode == GameMode.StairsIn || 
-                ActiveTile.game.gameMode == GameMode.StairsOut ||
-                ActiveTile.game.gameMode == GameMode.ExitIn)
+            if (game.gameMode == GameMode.StairsIn || 
+                game.gameMode == GameMode.StairsOut ||
+                game.gameMode == GameMode.ExitIn)
             {
                 float rad;
 
-                if (ActiveTile.game.gameMode == GameMode.StairsOut)
+                if (game.gameMode == GameMode.StairsOut)
                 {
                     // On the stair and exit transitions the body is a square that grows over 60
                     // frames on StairsOut and shrinks on StairsIn and ExitIn.
-                    rad = this.radius * (ActiveTile.game.gameModeFrame / 60f);
+                    rad = this.radius * (game.gameModeFrame / 60f);
                 }
                 else
                 {
-                    rad = this.radius * (1.0f - ActiveTile.game.gameModeFrame / 60f);
+                    rad = this.radius * (1.0f - game.gameModeFrame / 60f);
                 }
 
                 Rectangle rect = new Rectangle();
@@ -1113,9 +1113,9 @@ namespace Metrogue
                     // attack instead.
                     this.mapPosition.x--;
 
-                    ActiveTile.game.targetMonster = ActiveTile.game.getMonster(this.mapPosition);
+                    game.targetMonster = game.getMonster(this.mapPosition);
 
-                    if (ActiveTile.game.targetMonster != null)
+                    if (game.targetMonster != null)
                     {
                         this.mapPosition.x++;
                         this.StartAttackMonster();
@@ -1138,9 +1138,9 @@ namespace Metrogue
                 {
                     this.mapPosition.x++;
 
-                    ActiveTile.game.targetMonster = ActiveTile.game.getMonster(this.mapPosition);
+                    game.targetMonster = game.getMonster(this.mapPosition);
 
-                    if (ActiveTile.game.targetMonster != null)
+                    if (game.targetMonster != null)
                     {
                         this.mapPosition.x--;
                         this.StartAttackMonster();
@@ -1170,9 +1170,9 @@ namespace Metrogue
                 {
                     this.mapPosition.y--;
 
-                    ActiveTile.game.targetMonster = ActiveTile.game.getMonster(this.mapPosition);
+                    game.targetMonster = game.getMonster(this.mapPosition);
 
-                    if (ActiveTile.game.targetMonster != null)
+                    if (game.targetMonster != null)
                     {
                         this.mapPosition.y++;
                         this.StartAttackMonster();
@@ -1195,9 +1195,9 @@ namespace Metrogue
                 {
                     this.mapPosition.y++;
 
-                    ActiveTile.game.targetMonster = ActiveTile.game.getMonster(this.mapPosition);
+                    game.targetMonster = game.getMonster(this.mapPosition);
 
-                    if (ActiveTile.game.targetMonster != null)
+                    if (game.targetMonster != null)
                     {
                         this.mapPosition.y--;
                         this.StartAttackMonster();
@@ -1212,29 +1212,29 @@ namespace Metrogue
 
             if (isMoved)
             {
-                ActiveTile.game.SetEndPrompt(MyGame.Prompt.DragMove);
+                game.SetEndPrompt(MyGame.Prompt.DragMove);
 
                 // Tile codes 7, 8, 9 and 11 match the stairs, stairs, exit and shop branches in
                 // OnAction. Entering one only logs and plays a sound; the action itself needs
                 // OnAction.
-                if (ActiveTile.game.map[this.mapPosition] == 7)
+                if (game.map[this.mapPosition] == 7)
                 {
-                    ActiveTile.game.AddLog(StringResource.GetString("GameUpStairs"));
+                    game.AddLog(StringResource.GetString("GameUpStairs"));
                     SoundManager.instance.PlaySe(Se.float1);
                 }
-                else if (ActiveTile.game.map[this.mapPosition] == 8)
+                else if (game.map[this.mapPosition] == 8)
                 {
-                    ActiveTile.game.AddLog(StringResource.GetString("GameDownStairs"));
+                    game.AddLog(StringResource.GetString("GameDownStairs"));
                     SoundManager.instance.PlaySe(Se.float1);
                 }
-                else if (ActiveTile.game.map[this.mapPosition] == 9)
+                else if (game.map[this.mapPosition] == 9)
                 {
-                    ActiveTile.game.AddLog(StringResource.GetString("GameExit"));
+                    game.AddLog(StringResource.GetString("GameExit"));
                     SoundManager.instance.PlaySe(Se.float1);
                 }
-                else if (ActiveTile.game.map[this.mapPosition] == 11)
+                else if (game.map[this.mapPosition] == 11)
                 {
-                    ActiveTile.game.AddLog(StringResource.GetString("GameShop"));
+                    game.AddLog(StringResource.GetString("GameShop"));
                     SoundManager.instance.PlaySe(Se.float1);
                 }
                 else
@@ -1246,8 +1246,8 @@ namespace Metrogue
 
         private void StartAttackMonster()
         {
-            ActiveTile.game.gameMode = GameMode.Attack;
-            ActiveTile.game.gameModeFrame = 0;
+            game.gameMode = GameMode.Attack;
+            game.gameModeFrame = 0;
             SoundManager.instance.PlaySe(Se.hit2);
 
             // The push offset becomes the attack's lunge vector and is added into moveDelta, so
@@ -1297,52 +1297,52 @@ namespace Metrogue
         {
             if (this.isSleep)
             {
-                ActiveTile.game.isRestClicked = true;
+                game.isRestClicked = true;
                 return false;
             }
 
             // Tile codes: 7 goes one floor deeper, 8 one floor up, 9 is the exit, 10 only logs, 11
             // opens the shop. Any other tile, or sleeping, counts as resting and returns false.
-            if (ActiveTile.game.map[this.mapPosition] == 7)
+            if (game.map[this.mapPosition] == 7)
             {
-                ActiveTile.game.ChangeFloor(ActiveTile.game.floorLevel + 1);
+                game.ChangeFloor(game.floorLevel + 1);
                 return true;
             }
 
-            if (ActiveTile.game.map[this.mapPosition] == 8)
+            if (game.map[this.mapPosition] == 8)
             {
-                ActiveTile.game.SetEndPrompt(MyGame.Prompt.Stairs);
-                ActiveTile.game.ChangeFloor(ActiveTile.game.floorLevel - 1);
+                game.SetEndPrompt(MyGame.Prompt.Stairs);
+                game.ChangeFloor(game.floorLevel - 1);
                 return true;
             }
 
-            if (ActiveTile.game.map[this.mapPosition] == 9)
+            if (game.map[this.mapPosition] == 9)
             {
                 // While unseen, the exit tile does nothing but still counts as handled.
                 if (!this.isUnseen)
                 {
-                    ActiveTile.game.SetEndPrompt(MyGame.Prompt.Exit);
-                    ActiveTile.game.ExitDungeon();
+                    game.SetEndPrompt(MyGame.Prompt.Exit);
+                    game.ExitDungeon();
                 }
 
                 return true;
             }
 
-            if (ActiveTile.game.map[this.mapPosition] == 10)
+            if (game.map[this.mapPosition] == 10)
             {
-                ActiveTile.game.AddLog(StringResource.GetString("GameEnter"));
+                game.AddLog(StringResource.GetString("GameEnter"));
                 return true;
             }
 
-            if (ActiveTile.game.map[this.mapPosition] == 11)
+            if (game.map[this.mapPosition] == 11)
             {
-                ActiveTile.game.isOpenMenu = true;
-                ActiveTile.game.player.moveDelta += ActiveTile.game.player.localPosition;
-                ActiveTile.game.player.localPosition = Vector2.zero;
+                game.isOpenMenu = true;
+                game.player.moveDelta += game.player.localPosition;
+                game.player.localPosition = Vector2.zero;
                 return true;
             }
 
-            ActiveTile.game.isRestClicked = true;
+            game.isRestClicked = true;
             return false;
         }
 
@@ -1365,15 +1365,15 @@ namespace Metrogue
         {
             // The monster's Agility is its percent chance to dodge. A dodge skips damage and all
             // thrown-potion effects.
-            if (ActiveTile.game.random.Next(100) < ActiveTile.game.targetMonster.Agility)
+            if (game.random.Next(100) < game.targetMonster.Agility)
             {
-                if (ActiveTile.game.throwItem != null)
+                if (game.throwItem != null)
                 {
-                    ActiveTile.game.AddLog(string.Format(StringResource.GetString("AttackMonsterThrowNoDamage"), ActiveTile.game.targetMonster.Name));
+                    game.AddLog(string.Format(StringResource.GetString("AttackMonsterThrowNoDamage"), game.targetMonster.Name));
                 }
                 else
                 {
-                    ActiveTile.game.AddLog(string.Format(StringResource.GetString("AttackMonsterThrowDodged"), ActiveTile.game.targetMonster.Name));
+                    game.AddLog(string.Format(StringResource.GetString("AttackMonsterThrowDodged"), game.targetMonster.Name));
                 }
             }
             else
@@ -1381,13 +1381,13 @@ namespace Metrogue
                 int damagePoint;
 
                 // 投擲する場合
-                if (ActiveTile.game.throwItem != null)
+                if (game.throwItem != null)
                 {
                     int ap = AttackPointThrow;
 
-                    if (ActiveTile.game.throwItem.itemKind == ItemKind.Arrow)
+                    if (game.throwItem.itemKind == ItemKind.Arrow)
                     {
-                        if (ActiveTile.game.throwByHand)
+                        if (game.throwByHand)
                         {
                             // An arrow thrown by hand ignores the bow and gear, and has a fixed
                             // attack of 2.
@@ -1395,102 +1395,102 @@ namespace Metrogue
                         }
                     }
 
-                    if (ActiveTile.game.throwItem.revision < 0)
+                    if (game.throwItem.revision < 0)
                     {
                         // A negative revision raises the thrown item's attack, e.g. revision -1
                         // with ap 10 gives 10*150/100 = 15.
-                        ap = (ap * (100 - (ActiveTile.game.throwItem.revision * 50))) / 100;
+                        ap = (ap * (100 - (game.throwItem.revision * 50))) / 100;
                     }
 
                     // Random.Next's upper bound is exclusive, so damage is roughly 80% to under
                     // 120% of ap, minus the monster's armour. With ap 0 both bounds are 0 and Next
                     // returns 0.
-                    damagePoint = ActiveTile.game.random.Next((ap * 80) / 100, (ap * 120) / 100) - ActiveTile.game.targetMonster.ArmorClass;
+                    damagePoint = game.random.Next((ap * 80) / 100, (ap * 120) / 100) - game.targetMonster.ArmorClass;
 
                     if (damagePoint > 0)
                     {
-                        ActiveTile.game.AddLog(string.Format(StringResource.GetString("GameDamage"), ActiveTile.game.targetMonster.Name, damagePoint.ToString()));
+                        game.AddLog(string.Format(StringResource.GetString("GameDamage"), game.targetMonster.Name, damagePoint.ToString()));
                     }
                 }
                 else
                 {
-                    damagePoint = ActiveTile.game.random.Next((this.AttackPoint * 80) / 100, (this.AttackPoint * 120) / 100) - ActiveTile.game.targetMonster.ArmorClass;
+                    damagePoint = game.random.Next((this.AttackPoint * 80) / 100, (this.AttackPoint * 120) / 100) - game.targetMonster.ArmorClass;
 
                     if (damagePoint <= 0)
                     {
                         // A blocked melee hit still does 1 damage with chance 1/ArmorClass. With
                         // ArmorClass 0 this Next call would throw; the earlier subtraction leaves
                         // damage ≤0 only then if ap is also 0.
-                        if (ActiveTile.game.random.Next(ActiveTile.game.targetMonster.ArmorClass) == 0)
+                        if (game.random.Next(game.targetMonster.ArmorClass) == 0)
                         {
                             damagePoint = 1;
-                            ActiveTile.game.AddLog(string.Format(StringResource.GetString("AttackMonsterDamage0"), ActiveTile.game.targetMonster.Name, damagePoint.ToString()));
+                            game.AddLog(string.Format(StringResource.GetString("AttackMonsterDamage0"), game.targetMonster.Name, damagePoint.ToString()));
                         }
                         else
                         {
-                            ActiveTile.game.AddLog(string.Format(StringResource.GetString("AttackMonsterNoDamage"), ActiveTile.game.targetMonster.Name));
+                            game.AddLog(string.Format(StringResource.GetString("AttackMonsterNoDamage"), game.targetMonster.Name));
                         }
                     }
                     else
                     {
-                        ActiveTile.game.AddLog(string.Format(StringResource.GetString("AttackMonsterDamage"), ActiveTile.game.targetMonster.Name, damagePoint.ToString()));
+                        game.AddLog(string.Format(StringResource.GetString("AttackMonsterDamage"), game.targetMonster.Name, damagePoint.ToString()));
                     }
                 }
 
                 if (damagePoint > 0)
                 {
-                    ActiveTile.game.targetMonster.Attacked(damagePoint);
-                    this.CreateMonsterDamageEffectNumber(ActiveTile.game.targetMonster, damagePoint);
+                    game.targetMonster.Attacked(damagePoint);
+                    this.CreateMonsterDamageEffectNumber(game.targetMonster, damagePoint);
                 }
 
                 this.TryWeaponBowRingFallDown();
 
                 // 投擲で敵を倒していない場合
-                if (!ActiveTile.game.targetMonster.isDead && (ActiveTile.game.throwItem != null))
+                if (!game.targetMonster.isDead && (game.throwItem != null))
                 {
-                    switch (ActiveTile.game.throwItem.id)
+                    switch (game.throwItem.id)
                     {
                         case "pHeal":
                             {
-                                int healPoint = ActiveTile.game.random.Next(5, 16);
-                                ActiveTile.game.targetMonster.GetHp(healPoint, true);
+                                int healPoint = game.random.Next(5, 16);
+                                game.targetMonster.GetHp(healPoint, true);
                             }
                             break;
 
                         case "pHealBig":
                             {
-                                int healPoint = ActiveTile.game.random.Next(45, 56);
-                                ActiveTile.game.targetMonster.GetHp(healPoint, true);
+                                int healPoint = game.random.Next(45, 56);
+                                game.targetMonster.GetHp(healPoint, true);
                             }
                             break;
 
                         case "wArrowPoison":
                         case "pPoison":
                             {
-                                ActiveTile.game.targetMonster.isPoisoned = true;
-                                ActiveTile.game.AddLog(string.Format(StringResource.GetString("AttackMonsterThrowPoison"), ActiveTile.game.targetMonster.Name));
+                                game.targetMonster.isPoisoned = true;
+                                game.AddLog(string.Format(StringResource.GetString("AttackMonsterThrowPoison"), game.targetMonster.Name));
                             }
                             break;
 
                         case "pUnPoison":
                             {
-                                ActiveTile.game.targetMonster.isPoisoned = false;
-                                ActiveTile.game.AddLog(string.Format(StringResource.GetString("AttackMonsterThrowUnPoison"), ActiveTile.game.targetMonster.Name));
+                                game.targetMonster.isPoisoned = false;
+                                game.AddLog(string.Format(StringResource.GetString("AttackMonsterThrowUnPoison"), game.targetMonster.Name));
                             }
                             break;
 
                         case "pConfuse":
                         case "pIllusion":
                             {
-                                ActiveTile.game.targetMonster.isConfused = true;
-                                ActiveTile.game.AddLog(string.Format(StringResource.GetString("AttackMonsterThrowConfused"), ActiveTile.game.targetMonster.Name));
+                                game.targetMonster.isConfused = true;
+                                game.AddLog(string.Format(StringResource.GetString("AttackMonsterThrowConfused"), game.targetMonster.Name));
                             }
                             break;
 
                         case "pUnIllusion":
                             {
-                                ActiveTile.game.targetMonster.isConfused = false;
-                                ActiveTile.game.AddLog(string.Format(StringResource.GetString("AttackMonsterThrowUnIllusion"), ActiveTile.game.targetMonster.Name));
+                                game.targetMonster.isConfused = false;
+                                game.AddLog(string.Format(StringResource.GetString("AttackMonsterThrowUnIllusion"), game.targetMonster.Name));
                             }
                             break;
 
@@ -1500,7 +1500,7 @@ namespace Metrogue
                         default:
                             if (damagePoint <= 0)
                             {
-                                ActiveTile.game.AddLog(string.Format(StringResource.GetString("AttackMonsterThrowNoDamage"), ActiveTile.game.targetMonster.Name));
+                                game.AddLog(string.Format(StringResource.GetString("AttackMonsterThrowNoDamage"), game.targetMonster.Name));
                             }
                             break;
                     }
@@ -1517,9 +1517,9 @@ namespace Metrogue
             {
                 // Weapon and bow wear (1% each) only happen on melee. Rings can wear on throws
                 // too.
-                if (ActiveTile.game.throwItem == null)
+                if (game.throwItem == null)
                 {
-                    if (ActiveTile.game.random.NextDouble() < 0.01)
+                    if (game.random.NextDouble() < 0.01)
                     {
                         Item.FallDownRevision(weapon);
                     }
@@ -1530,9 +1530,9 @@ namespace Metrogue
 
             if (bow != null)
             {
-                if (ActiveTile.game.throwItem == null)
+                if (game.throwItem == null)
                 {
-                    if (ActiveTile.game.random.NextDouble() < 0.01)
+                    if (game.random.NextDouble() < 0.01)
                     {
                         Item.FallDownRevision(bow);
                     }
@@ -1541,7 +1541,7 @@ namespace Metrogue
 
             foreach (Item ring in this.equipRing)
             {
-                if (ActiveTile.game.random.NextDouble() < 0.01)
+                if (game.random.NextDouble() < 0.01)
                 {
                     Item.FallDownRevision(ring);
                 }
@@ -1554,7 +1554,7 @@ namespace Metrogue
 
             if (item != null)
             {
-                if (ActiveTile.game.random.NextDouble() < 0.01)
+                if (game.random.NextDouble() < 0.01)
                 {
                     Item.FallDownRevision(item);
                 }
@@ -1567,7 +1567,7 @@ namespace Metrogue
 
             if (armor != null)
             {
-                if (ActiveTile.game.random.NextDouble() < 0.01)
+                if (game.random.NextDouble() < 0.01)
                 {
                     Item.FallDownRevision(armor);
                 }
@@ -1577,7 +1577,7 @@ namespace Metrogue
 
             if (shield != null)
             {
-                if (ActiveTile.game.random.NextDouble() < 0.01)
+                if (game.random.NextDouble() < 0.01)
                 {
                     Item.FallDownRevision(shield);
                 }
@@ -1587,7 +1587,7 @@ namespace Metrogue
         public void CreateMonsterDamageEffectNumber(Monster m, int damagePoint)
         {
             Dir4 dir = Dir4Vector.getDir(m.mapPosition - this.mapPosition);
-            ActiveTile.game.effects.Add(Effect.CreateEffectNumber(m.dispCenterPosition, dir, damagePoint, new Color(0.0f, 0.5019608f, 1.0f), 0));
+            game.effects.Add(Effect.CreateEffectNumber(m.dispCenterPosition, dir, damagePoint, new Color(0.0f, 0.5019608f, 1.0f), 0));
         }
 
         public void Attacked(int attackPoint)
@@ -1640,7 +1640,7 @@ namespace Metrogue
             // step, so a rescue that brings hp above 7 skips it.
             if (this.hp <= 7)
             {
-                ActiveTile.game.SetStartPrompt(MyGame.Prompt.Camp);
+                game.SetStartPrompt(MyGame.Prompt.Camp);
             }
 
             if (this.hp <= 0)
@@ -1666,16 +1666,16 @@ namespace Metrogue
 
                 if (count > 18)
                 {
-                    ActiveTile.game.AddLog("  " + StringResource.GetString("GamePlayerDead1"));
-                    ActiveTile.game.AddLog(string.Format(StringResource.GetString("GamePlayerDead0"), this.name));
+                    game.AddLog("  " + StringResource.GetString("GamePlayerDead1"));
+                    game.AddLog(string.Format(StringResource.GetString("GamePlayerDead0"), this.name));
                 }
                 else
                 {
-                    ActiveTile.game.AddLog(string.Format(StringResource.GetString("GamePlayerDead0"), this.name) + " " + StringResource.GetString("GamePlayerDead1"));
+                    game.AddLog(string.Format(StringResource.GetString("GamePlayerDead0"), this.name) + " " + StringResource.GetString("GamePlayerDead1"));
                 }
 
-                ActiveTile.game.infoWindow = InfoWindow.Log;
-                ActiveTile.game.isUpdateInfoWindow = true;
+                game.infoWindow = InfoWindow.Log;
+                game.isUpdateInfoWindow = true;
 
                 this.deadFrame = 0;
                 this.moveDelta += this.localPosition;
@@ -1685,7 +1685,7 @@ namespace Metrogue
 
         public void GetExp(int getExp)
         {
-            ActiveTile.game.AddLog(string.Format(StringResource.GetString("GamePlayerGetExp"), getExp.ToString()));
+            game.AddLog(string.Format(StringResource.GetString("GamePlayerGetExp"), getExp.ToString()));
 
             this.exp += getExp;
             this.totalExp += getExp;
@@ -1697,12 +1697,12 @@ namespace Metrogue
             {
                 this.exp -= NeedExp(this.level);
 
-                if (this.level < Player.levelMax)
+                if (this.level < levelMax)
                 {
                     this.level++;
                 }
 
-                ActiveTile.game.AddLog(StringResource.GetString("GamePlayerLevelUp"));
+                game.AddLog(StringResource.GetString("GamePlayerLevelUp"));
 
                 // hpMax gains half the new level (integer). E.g. reaching level 5 adds 2. It is
                 // clamped using levelMax (999), not a separate HP constant.
@@ -1713,8 +1713,8 @@ namespace Metrogue
                     this.hpMax = levelMax;
                 }
 
-                ActiveTile.game.effects.Add(Effect.CreateEffectMessage(this.dispCenterPosition, "LEVEL UP!", new Color(0.0f, 1.0f, 0.5019608f)));
-                ActiveTile.game.SetStartPrompt(MyGame.Prompt.Info);
+                game.effects.Add(Effect.CreateEffectMessage(this.dispCenterPosition, "LEVEL UP!", new Color(0.0f, 1.0f, 0.5019608f)));
+                game.SetStartPrompt(MyGame.Prompt.Info);
             }
         }
 
@@ -1722,7 +1722,7 @@ namespace Metrogue
         {
             if (isLog)
             {
-                ActiveTile.game.AddLog(string.Format(StringResource.GetString("GamePlayerGetHp"), getHp.ToString()));
+                game.AddLog(string.Format(StringResource.GetString("GamePlayerGetHp"), getHp.ToString()));
             }
 
             this.hp += getHp;
@@ -1737,14 +1737,14 @@ namespace Metrogue
         {
             if (isLog)
             {
-                ActiveTile.game.AddLog(string.Format(StringResource.GetString("GamePlayerGetGold"), getGold.ToString()));
+                game.AddLog(string.Format(StringResource.GetString("GamePlayerGetGold"), getGold.ToString()));
             }
 
             this.gold += getGold;
 
-            if (this.gold > Player.goldMax)
+            if (this.gold > goldMax)
             {
-                this.gold = Player.goldMax;
+                this.gold = goldMax;
             }
         }
 
@@ -1752,14 +1752,14 @@ namespace Metrogue
         {
             if (isLog)
             {
-                ActiveTile.game.AddLog(string.Format(StringResource.GetString("GamePlayerGetFood"), getFood.ToString()));
+                game.AddLog(string.Format(StringResource.GetString("GamePlayerGetFood"), getFood.ToString()));
             }
 
             this.food += getFood;
 
-            if (this.food > Player.foodMax)
+            if (this.food > foodMax)
             {
-                this.food = Player.foodMax;
+                this.food = foodMax;
             }
         }
 
