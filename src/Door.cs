@@ -38,7 +38,7 @@ namespace Metrogue {
                     openFrame = 1;
                     // The cell is changed as soon as opening begins, before the door finishes its
                     // animation.
-                    game.map[mapPosition] = 4;
+                    game.map[mapPosition] = (int)Map.Type.Corridor;
                     SoundManager.instance.PlaySe(Se.grab);
                 }
             }

@@ -2250,7 +2250,7 @@ public class Manager : MonoBehaviour
     {
         game.SetEndPrompt(MyGame.Prompt.Map);
         // Cycles through the four minimap modes in enum order and wraps back to the first.
-        game.miniMap = (MiniMap)(((int)game.miniMap + 1) % 4);
+        game.miniMap = (MiniMap)(((int)game.miniMap + 1) % (int)MiniMap.Count);
         SoundManager.instance.PlaySe(Se.micro7);
     }
 

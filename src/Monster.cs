@@ -125,10 +125,10 @@ namespace Metrogue
 
 			var itemHere = game.getItem(mapPosition);
 			var isDrop = (itemHere == null);
-			// Nothing drops on map cells 0, 1 or 2, on a door, or on a cell that already holds an
-			// item, but a stolen item is given back even there: under the player when the thief
+			// No item drops on a Nothing, Outside or Wall cell, on a door, or on a cell that already
+			// holds an item, but a stolen item is given back even there: under the player when the thief
 			// died inside a wall.
-			if (game.map[mapPosition] == 0 || game.map[mapPosition] == 1 || game.map[mapPosition] == 2)
+			if (game.map[mapPosition] == (int)Map.Type.Nothing || game.map[mapPosition] == (int)Map.Type.Outside || game.map[mapPosition] == (int)Map.Type.Wall)
 				isDrop = false;
 			else
 			{
@@ -513,7 +513,7 @@ namespace Metrogue
 			var distance = (game.player.mapPosition - this.mapPosition).axisDistance;
 			if (distance <= 3)
 			{
-				Dir4 dir = (Dir4)game.random.Next(4);
+				Dir4 dir = (Dir4)game.random.Next((int)Dir4.Max);
 				var vector = Dir4Vector.get(dir);
 				int breathLength = 1;
 				// When the loop ends, breathLength is one past the last open tile, so breathLength
@@ -549,7 +549,7 @@ namespace Metrogue
 			var distance = (game.player.mapPosition - this.mapPosition).axisDistance;
 			if (distance <= 3)
 			{
-				Dir4 dir = (Dir4)game.random.Next(4);
+				Dir4 dir = (Dir4)game.random.Next((int)Dir4.Max);
 				var vector = Dir4Vector.get(dir);
 				for (int magicLength = 1; magicLength <= 4; magicLength++)
 				{
@@ -690,13 +690,13 @@ namespace Metrogue
 		{
 			if (isConfused || game.player.isUnseen)
 			{
-				Move(ref position, (Dir4)game.random.Next(4));
+				Move(ref position, (Dir4)game.random.Next((int)Dir4.Max));
 				return;
 			}
 
 			if (game.random.Next(100) >= FollowRatio)
 			{
-				Move(ref position, (Dir4)game.random.Next(4));
+				Move(ref position, (Dir4)game.random.Next((int)Dir4.Max));
 				return;
 			}
 
@@ -705,7 +705,7 @@ namespace Metrogue
 			{
 				if (game.player.isUnseen)
 				{
-					Move(ref position, (Dir4)game.random.Next(4));
+					Move(ref position, (Dir4)game.random.Next((int)Dir4.Max));
 					return;
 				}
 				// A thief that holds loot moves away from the player by reversing the chase
@@ -743,7 +743,7 @@ namespace Metrogue
 				if (Move(ref position, d1))
 					return;
 			}
-			Move(ref position, (Dir4)game.random.Next(4));
+			Move(ref position, (Dir4)game.random.Next((int)Dir4.Max));
 		}
 
 		bool Move(ref IVector2 position, Dir4 dir)

@@ -530,7 +530,7 @@ namespace Metrogue
 					// ring on the chosen side.
 					int dx = random.Next(room0.dx);
 					int dy = random.Next(room0.dy);
-					var dir4 = (Dir4)random.Next(4);
+					var dir4 = (Dir4)random.Next((int)Dir4.Max);
 					DoorType doorType = DoorType.Vertical;
 					switch (dir4) {
 						case Dir4.Left:

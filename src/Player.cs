@@ -1214,25 +1214,25 @@ namespace Metrogue
             {
                 game.SetEndPrompt(MyGame.Prompt.DragMove);
 
-                // Tile codes 7, 8, 9 and 11 match the stairs, stairs, exit and shop branches in
+                // The stairs, the Hole (the way out) and the shop match the branches in
                 // OnAction. Entering one only logs and plays a sound; the action itself needs
                 // OnAction.
-                if (game.map[this.mapPosition] == 7)
+                if (game.map[this.mapPosition] == (int)Map.Type.UpStairs)
                 {
                     game.AddLog(StringResource.GetString("GameUpStairs"));
                     SoundManager.instance.PlaySe(Se.float1);
                 }
-                else if (game.map[this.mapPosition] == 8)
+                else if (game.map[this.mapPosition] == (int)Map.Type.DownStairs)
                 {
                     game.AddLog(StringResource.GetString("GameDownStairs"));
                     SoundManager.instance.PlaySe(Se.float1);
                 }
-                else if (game.map[this.mapPosition] == 9)
+                else if (game.map[this.mapPosition] == (int)Map.Type.Hole)
                 {
                     game.AddLog(StringResource.GetString("GameExit"));
                     SoundManager.instance.PlaySe(Se.float1);
                 }
-                else if (game.map[this.mapPosition] == 11)
+                else if (game.map[this.mapPosition] == (int)Map.Type.Shop)
                 {
                     game.AddLog(StringResource.GetString("GameShop"));
                     SoundManager.instance.PlaySe(Se.float1);
@@ -1301,22 +1301,23 @@ namespace Metrogue
                 return false;
             }
 
-            // Tile codes: 7 goes one floor deeper, 8 one floor up, 9 is the exit, 10 only logs, 11
-            // opens the shop. Any other tile, or sleeping, counts as resting and returns false.
-            if (game.map[this.mapPosition] == 7)
+            // UpStairs goes one floor up, DownStairs one floor down, the Hole is the way out, Exit
+            // only logs, Shop opens the shop. Any other tile, or sleeping, counts as resting and
+            // returns false.
+            if (game.map[this.mapPosition] == (int)Map.Type.UpStairs)
             {
                 game.ChangeFloor(game.floorLevel + 1);
                 return true;
             }
 
-            if (game.map[this.mapPosition] == 8)
+            if (game.map[this.mapPosition] == (int)Map.Type.DownStairs)
             {
                 game.SetEndPrompt(MyGame.Prompt.Stairs);
                 game.ChangeFloor(game.floorLevel - 1);
                 return true;
             }
 
-            if (game.map[this.mapPosition] == 9)
+            if (game.map[this.mapPosition] == (int)Map.Type.Hole)
             {
                 // While unseen, the exit tile does nothing but still counts as handled.
                 if (!this.isUnseen)
@@ -1328,13 +1329,13 @@ namespace Metrogue
                 return true;
             }
 
-            if (game.map[this.mapPosition] == 10)
+            if (game.map[this.mapPosition] == (int)Map.Type.Exit)
             {
                 game.AddLog(StringResource.GetString("GameEnter"));
                 return true;
             }
 
-            if (game.map[this.mapPosition] == 11)
+            if (game.map[this.mapPosition] == (int)Map.Type.Shop)
             {
                 game.isOpenMenu = true;
                 game.player.moveDelta += game.player.localPosition;
