@@ -232,7 +232,7 @@ namespace Metrogue {
                 // Priced items sell for a quarter of the buy price. A cursed item (negative
                 // revision) sells for 1 and an unidentified one for 0, so neither can be turned
                 // into the full shop price.
-                if(revision < 0) return 1;
+                if(revision < 0) return MyGame.evilItemSellGold;
                 return buyGold / 4;
             }
         }
@@ -353,7 +353,7 @@ namespace Metrogue {
                 // Gold (itemId 0) and food (itemId 1) are always picked up because they are added
                 // to counters, not to the bag; any other item is picked up only while the bag
                 // holds fewer than 70 entries.
-                if(itemId == 0 || itemId == 1 || game.player.items.Count < 70) {
+                if(itemId == 0 || itemId == 1 || game.player.items.Count < MyGame.maxItemCount) {
                     if(dispRectangle.Intersects(game.player.dispRectangleStore)) {
                         // An item under a monster is not picked up, so a monster standing on the
                         // tile keeps the player from collecting it.
@@ -495,15 +495,15 @@ namespace Metrogue {
                     break;
                 case "pPower":
                     // The turn counters add up, so drinking the same potion twice gives 100 turns.
-                    game.player.tempApTurn += 50;
+                    game.player.tempApTurn += MyGame.tempUpTurn;
                     game.AddLog(StringResource.GetString("GameItemUpAP"));
                     break;
                 case "pStrength":
-                    game.player.tempAcTurn += 50;
+                    game.player.tempAcTurn += MyGame.tempUpTurn;
                     game.AddLog(StringResource.GetString("GameItemUpAC"));
                     break;
                 case "pQuick":
-                    game.player.tempAgTurn += 50;
+                    game.player.tempAgTurn += MyGame.tempUpTurn;
                     game.AddLog(StringResource.GetString("GameItemUpAG"));
                     break;
                 default:
@@ -585,7 +585,7 @@ namespace Metrogue {
                                 // 0.5)*0.2 < 0.8. At Luck 50 that is an 80% chance, and each 10
                                 // Luck raises it by 2 points. On success the curse flips to a bonus
                                 // of the same size, so -2 becomes +2.
-                                if(game.random.NextDouble() - (game.player.LuckPoint / 100.0f - 0.5f) * 0.2f < 0.8) {
+                                if(game.random.NextDouble() - (game.player.LuckPoint / 100.0f - 0.5f) * 0.2f < MyGame.dispelRatio) {
                                     game.AddLog(string.Format(StringResource.GetString("GameItemDispelSuccess"),item.Name));
                                     item.revision = -item.revision;
                                     dispelledItemNum++;

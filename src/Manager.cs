@@ -886,8 +886,8 @@ public class Manager : MonoBehaviour
             bool shopIdentifyVisible = isShop && !item.isIdentified;
             menuPanel.buttonShopIdentify.isVisible = shopIdentifyVisible;
             // The 50 gold checked here is the amount OnClickShopIdentify deducts.
-            menuPanel.buttonShopIdentify.isEnable = game.player.gold >= 50;
-            menuPanel.buttonShopIdentify.text = StringResource.GetString("GameIdentify") + 50.ToString() + "G";
+            menuPanel.buttonShopIdentify.isEnable = game.player.gold >= MyGame.shopIdentifyGold;
+            menuPanel.buttonShopIdentify.text = StringResource.GetString("GameIdentify") + MyGame.shopIdentifyGold.ToString() + "G";
             menuPanel.buttonShopIdentify.GetComponent<RectTransform>().anchoredPosition = new Vector2(321f, 10.5f + rowPos.y);
 
             menuPanel.buttonSell.isEnable = item.isIdentified && !item.isEquip;
@@ -2454,7 +2454,7 @@ public class Manager : MonoBehaviour
             Item item = game.shopItems[itemIndex];
             // The inventory holds at most 70 items, the same limit the header shows. Food skips
             // the check because it turns into food points and is not added to the list.
-            if(item.itemKind != ItemKind.Food && game.player.items.Count == 70)
+            if(item.itemKind != ItemKind.Food && game.player.items.Count == MyGame.maxItemCount)
             {
                 game.AddLog(StringResource.GetString("GameMaxItem"));
                 return;
@@ -2724,7 +2724,7 @@ public class Manager : MonoBehaviour
                 int count = game.player.items.Count;
                 // Success chance grows with the size of the revision. For example, an absRevision
                 // of 2 gives 0.8 + 0.1 = 0.9; a value of 4 or more always succeeds.
-                if(game.random.NextDouble() < 0.8 + item.absRevision * 0.05)
+                if(game.random.NextDouble() < MyGame.identifyRatio + item.absRevision * 0.05)
                 {
                     game.AddLog(StringResource.GetString("GameIdentifySuccess"));
                     item.isIdentified = true;
@@ -2766,7 +2766,7 @@ public class Manager : MonoBehaviour
                 Item item = game.player.items[itemIndex];
                 // Costs the same 50 gold that UpdateItemButtonEnable requires before enabling this
                 // button.
-                game.player.gold -= 50;
+                game.player.gold -= MyGame.shopIdentifyGold;
                 item.isIdentified = true;
                 UpdateItemMenu(false);
             }
@@ -2781,7 +2781,7 @@ public class Manager : MonoBehaviour
         textLevel.text = string.Format("等级 {0,2}", game.player.level);
         var exp = game.player.exp;
         var needExp = Player.NeedExp(game.player.level);
-        textItem.text = string.Format("道具 {0,2}/{1,2}", game.player.items.Count, 70);
+        textItem.text = string.Format("道具 {0,2}/{1,2}", game.player.items.Count, MyGame.maxItemCount);
         textFood.text = "食物" + game.player.food.ToString();
         textFood.color = game.player.foodColor;
         textGold.text = "黄金" + game.player.gold.ToString();

@@ -168,12 +168,12 @@ namespace Metrogue
 				// Drop odds: 25% gives the monster's own drop, or a random item if it has none
 				// (negative id); a further 15% gives a random item; the other 60% gives nothing.
 				double rand = game.random.NextDouble();
-				if (rand < 0.25)
+				if (rand < MyGame.spItemDropRatio)
 				{
 					if (itemId < 0)
 						itemId = ItemData.CreateRandomItemId(game.random, Mathf.Abs(game.floorLevel));
 				}
-				else if (rand < 0.4)
+				else if (rand < MyGame.spItemDropRatio + MyGame.itemDropRatio)
 				{
 					itemId = ItemData.CreateRandomItemId(game.random, Mathf.Abs(game.floorLevel));
 				}
@@ -360,27 +360,27 @@ namespace Metrogue
 				game.player.ResumeStatus();
 				CreatePlayerDamageEffectNumber(damage);
 
-				if (monsterData.isFlag(MonsterFlag.Poison) && !game.player.isPoisoned && game.random.NextDouble() < 0.1)
+				if (monsterData.isFlag(MonsterFlag.Poison) && !game.player.isPoisoned && game.random.NextDouble() < MyGame.poisonedRatio)
 				{
 					game.player.isPoisoned = true;
 					game.AddLog(StringResource.GetString("AttackPlayerPoisoned"));
 				}
-				if (monsterData.isFlag(MonsterFlag.Confuse) && game.random.NextDouble() < 0.1)
+				if (monsterData.isFlag(MonsterFlag.Confuse) && game.random.NextDouble() < MyGame.confusedRatio)
 				{
 					game.player.isConfused = !game.player.isConfused;
 					game.AddLog(StringResource.GetString("AttackPlayerConfused"));
 				}
-				if (monsterData.isFlag(MonsterFlag.Illusion) && game.random.NextDouble() < 0.1)
+				if (monsterData.isFlag(MonsterFlag.Illusion) && game.random.NextDouble() < MyGame.illusionRatio)
 				{
 					game.player.isIllusion = !game.player.isIllusion;
 					game.AddLog(StringResource.GetString("AttackPlayerIllusion"));
 				}
-				if (monsterData.isFlag(MonsterFlag.Paralyze) && !game.player.isParalyzed && game.random.NextDouble() < 0.05)
+				if (monsterData.isFlag(MonsterFlag.Paralyze) && !game.player.isParalyzed && game.random.NextDouble() < MyGame.paralyzedRatio)
 				{
 					game.player.isParalyzed = true;
 					game.AddLog(StringResource.GetString("AttackPlayerParalyzed"));
 				}
-				if (monsterData.isFlag(MonsterFlag.Drain) && game.player.level > 1 && game.random.NextDouble() < 0.01)
+				if (monsterData.isFlag(MonsterFlag.Drain) && game.player.level > 1 && game.random.NextDouble() < MyGame.drainRatio)
 				{
 					game.player.level--;
 					game.player.totalExp -= game.player.exp;
@@ -388,13 +388,13 @@ namespace Metrogue
 					game.AddLog(StringResource.GetString("AttackPlayerDrain"));
 					game.effects.Add(Effect.CreateEffectMessage(dispCenterPosition, "LEVEL DOWN!", new Color(255f/255f, 0f/255f, 128f/255f)));
 				}
-				if (game.player.isSleep && game.random.NextDouble() < 0.5)
+				if (game.player.isSleep && game.random.NextDouble() < MyGame.awakeRatio)
 				{
 					game.player.isSleep = false;
 					game.player.isIllusion = false;
 					game.AddLog(StringResource.GetString("AttackPlayerAwake"));
 				}
-				if (attackType == AttackType.Physical && monsterData.isFlag(MonsterFlag.PushAway) && game.random.NextDouble() < 0.5)
+				if (attackType == AttackType.Physical && monsterData.isFlag(MonsterFlag.PushAway) && game.random.NextDouble() < MyGame.pushAwayRatio)
 				{
 					var dir = Dir4Vector.getDir(game.player.mapPosition - mapPosition);
 					var addVector = Dir4Vector.get(dir);
@@ -435,7 +435,7 @@ namespace Metrogue
 							game.AddLog(string.Format(StringResource.GetString("AttackPlayerPushAwayWallHit"), damage));
 					}
 				}
-				if (attackType == AttackType.Physical && monsterData.isFlag(MonsterFlag.Steal) && game.random.NextDouble() < 0.1)
+				if (attackType == AttackType.Physical && monsterData.isFlag(MonsterFlag.Steal) && game.random.NextDouble() < MyGame.stealRatio)
 				{
 					int itemCount = game.player.items.Count;
 					// Next(0) returns 0, so an empty inventory does not throw here.
@@ -591,7 +591,7 @@ namespace Metrogue
 
 			// The poison cure is checked first, so a cured monster takes no poison damage this
 			// turn. Poison damage can kill a monster even while it sleeps.
-			if (isPoisoned && game.random.NextDouble() < 0.03)
+			if (isPoisoned && game.random.NextDouble() < MyGame.monsterPoisonedRecoveryRatio)
 				isPoisoned = false;
 
 			if (isPoisoned)
@@ -606,26 +606,26 @@ namespace Metrogue
 				}
 			}
 
-			if (isSleep && game.random.NextDouble() < 0.05)
+			if (isSleep && game.random.NextDouble() < MyGame.monsterSleepRecoveryRatio)
 				isSleep = false;
 
 			if ((!isAwake) || isSleep)
 				return false;
 
-			if (isConfused && game.random.NextDouble() < 0.02)
+			if (isConfused && game.random.NextDouble() < MyGame.monsterConfusedRecoveryRatio)
 				isConfused = false;
 
-			if (monsterData.isFlag(MonsterFlag.BreathFire) && game.random.NextDouble() < 0.2 && BreathAttack(AttackType.BreathFire))
+			if (monsterData.isFlag(MonsterFlag.BreathFire) && game.random.NextDouble() < MyGame.breathRatio && BreathAttack(AttackType.BreathFire))
 			{
 				return true;
 			}
 
-			if (monsterData.isFlag(MonsterFlag.BreathSnow) && game.random.NextDouble() < 0.2 && BreathAttack(AttackType.BreathSnow))
+			if (monsterData.isFlag(MonsterFlag.BreathSnow) && game.random.NextDouble() < MyGame.breathRatio && BreathAttack(AttackType.BreathSnow))
 			{
 				return true;
 			}
 
-			if (!this.isSealed && monsterData.isFlag(MonsterFlag.Magic) && game.random.NextDouble() < 0.3 && MagicAttack())
+			if (!this.isSealed && monsterData.isFlag(MonsterFlag.Magic) && game.random.NextDouble() < MyGame.magicRatio && MagicAttack())
 			{
 				// The return value is isAttack, not true, so a spell cast in a direction that
 				// misses the player still uses up the turn, and the monster does not move.

@@ -1520,7 +1520,7 @@ namespace Metrogue
                 // too.
                 if (game.throwItem == null)
                 {
-                    if (game.random.NextDouble() < 0.01)
+                    if (game.random.NextDouble() < MyGame.fallDownRatio)
                     {
                         Item.FallDownRevision(weapon);
                     }
@@ -1533,7 +1533,7 @@ namespace Metrogue
             {
                 if (game.throwItem == null)
                 {
-                    if (game.random.NextDouble() < 0.01)
+                    if (game.random.NextDouble() < MyGame.fallDownRatio)
                     {
                         Item.FallDownRevision(bow);
                     }
@@ -1542,7 +1542,7 @@ namespace Metrogue
 
             foreach (Item ring in this.equipRing)
             {
-                if (game.random.NextDouble() < 0.01)
+                if (game.random.NextDouble() < MyGame.fallDownRatio)
                 {
                     Item.FallDownRevision(ring);
                 }
@@ -1555,7 +1555,7 @@ namespace Metrogue
 
             if (item != null)
             {
-                if (game.random.NextDouble() < 0.01)
+                if (game.random.NextDouble() < MyGame.fallDownRatio)
                 {
                     Item.FallDownRevision(item);
                 }
@@ -1568,7 +1568,7 @@ namespace Metrogue
 
             if (armor != null)
             {
-                if (game.random.NextDouble() < 0.01)
+                if (game.random.NextDouble() < MyGame.fallDownRatio)
                 {
                     Item.FallDownRevision(armor);
                 }
@@ -1578,7 +1578,7 @@ namespace Metrogue
 
             if (shield != null)
             {
-                if (game.random.NextDouble() < 0.01)
+                if (game.random.NextDouble() < MyGame.fallDownRatio)
                 {
                     Item.FallDownRevision(shield);
                 }
