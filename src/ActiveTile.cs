@@ -29,7 +29,7 @@ namespace Metrogue
 
 		public virtual float moveSpeed2 => 0.8f;
 
-		public Vector2 dispCenterPosition => (Vector2)(centerPosition + localPosition + moveDelta + moveDelta2);
+		public Vector2 dispCenterPosition => centerPosition + localPosition + moveDelta + moveDelta2;
 
 		/// <summary>
 		/// Cells are 64 px. Cell (2,3) is centred at (160,224).
@@ -42,7 +42,7 @@ namespace Metrogue
 			{
 				Rectangle r = new Rectangle();
 
-				Vector2 p = (Vector2)centerPosition;
+				Vector2 p = centerPosition;
 
 				r.x = (int)p.x - 32 + 2;
 				r.y = (int)p.y - 32 + 2;

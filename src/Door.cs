@@ -16,7 +16,7 @@ namespace Metrogue {
         public Door(DoorType doorType) {
             this.doorType = doorType;
             radius = 28;
-            targetColor = color = (Color32S)new Utility.Hsv(0.62f, 0.8f, 0.8f).ToColor();
+            targetColor = color = new Utility.Hsv(0.62f, 0.8f, 0.8f).ToColor();
         }
 
         // 更新処理
@@ -27,11 +27,10 @@ namespace Metrogue {
             if (openFrame > 0) {
                 openFrame++;
                 openWidth++;
-                Rectangle r = dispRectangle;
                 // Each half shrinks by one per frame; the door is removed when the gap reaches
                 // half the width, e.g. width 64 removes it when openWidth is 32. Only width is
                 // checked, for both door orientations.
-                if (r.width / 2 == openWidth) isRemove = true;
+                if (dispRectangle.width / 2 == openWidth) isRemove = true;
             } else {
                 if (dispRectangle.Intersects(game.player.dispRectangleStore)) {
                     game.AddLog(StringResource.GetString("GameOpenDoor"));

@@ -152,7 +152,7 @@ namespace Metrogue
 					dc.DrawString(length.ToString(), p + v * (24 * t) + new Vector2(0, -40 * Mathf.Sin(Mathf.PI * t)), c, 0.5f, TextAnchor.MiddleCenter);
 					break;
 				case Kind.Tombstone:
-					dc.Draw(dc.texTombstone, p - new Vector2(32, 32), (Color)color);
+					dc.Draw(dc.texTombstone, p - new Vector2(32, 32), color);
 					break;
 			}
 		}

@@ -131,8 +131,7 @@ namespace Metrogue {
 
 
         public Item Clone() {
-            Item item = (Item)MemberwiseClone();
-            return item;
+            return (Item)MemberwiseClone();
         }
 
         /// <summary>
@@ -341,7 +340,7 @@ namespace Metrogue {
                 // getFrame reaches 30, about 29 frames after pickup.
                 radius *= 0.9f;
                 FVector2 pos = centerPosition + localPosition;
-                pos = FVector2.Lerp(pos,(FVector2)game.player.dispCenterPosition,0.03f);
+                pos = FVector2.Lerp(pos,game.player.dispCenterPosition,0.03f);
                 localPosition = pos - centerPosition;
                 if((++getFrame) >= 30) {
                     isRemove = true;
@@ -399,7 +398,7 @@ namespace Metrogue {
             // nearest tile by adding 0.5. The remainder becomes localPosition relative to the tile
             // center, offset by 32.
             mapPosition = new IVector2((int)(pos.x / 64.0f + 0.5f),(int)(pos.y / 64.0f + 0.5f));
-            localPosition = (FVector2)(pos - (UnityEngine.Vector2)mapPosition * 64 - new UnityEngine.Vector2(32.0f,32.0f));
+            localPosition = pos - (UnityEngine.Vector2)mapPosition * 64 - new UnityEngine.Vector2(32.0f,32.0f);
         }
 
         /// <summary>
@@ -407,8 +406,7 @@ namespace Metrogue {
         /// </summary>
         public override void Draw(DrawContext dc) {
             base.Draw(dc);
-            Rectangle rect = dispRectangle;
-            dc.Draw(kindInfo.texture,rect,UnityEngine.Color.white * alpha);
+            dc.Draw(kindInfo.texture,dispRectangle,UnityEngine.Color.white * alpha);
         }
 
         /// <summary>
@@ -422,13 +420,13 @@ namespace Metrogue {
             game.throwItem = Clone();
             game.throwItem.radius = 20;
             game.throwItem.mapPosition = game.player.mapPosition;
-            game.throwItem.localPosition = (FVector2)new UnityEngine.Vector2(0,0);
+            game.throwItem.localPosition = new UnityEngine.Vector2(0,0);
 
             // 投てき必要パラメータを設定する
             float speed = 8.0f;
             // Throws in one of the four main directions derived from the player's facing, at 8
             // units per frame.
-            game.throwVelocity = (FVector2)(speed * (UnityEngine.Vector2)Dir4Vector.get(Dir4Vector.getDir(game.player.dir)));
+            game.throwVelocity = speed * (UnityEngine.Vector2)Dir4Vector.get(Dir4Vector.getDir(game.player.dir));
             game.throwByHand = byHand;
         }
 
@@ -459,12 +457,10 @@ namespace Metrogue {
                 case "pHeal":
                     // Random.Next has an exclusive upper bound, so this heals 5 to 15 HP. The
                     // large potion below heals 45 to 55.
-                    int val1 = game.random.Next(5,16);
-                    game.player.GetHp(val1,true);
+                    game.player.GetHp(game.random.Next(5,16),true);
                     break;
                 case "pHealBig":
-                    int val2 = game.random.Next(45,56);
-                    game.player.GetHp(val2,true);
+                    game.player.GetHp(game.random.Next(45,56),true);
                     break;
                 case "pPoison":
                     game.player.isPoisoned = true;

@@ -828,8 +828,7 @@ public class Manager : MonoBehaviour
             }
             else if(isSell)
             {
-                int gold = item.sellGold;
-                subName = gold.ToString() + "G";
+                subName = item.sellGold.ToString() + "G";
             }
             else
             {
@@ -883,8 +882,7 @@ public class Manager : MonoBehaviour
             menuPanel.buttonThrow.isEnable = true;
             menuPanel.buttonDrop.isEnable = true;
             menuPanel.buttonIdentify.isEnable = !item.isIdentified;
-            bool shopIdentifyVisible = isShop && !item.isIdentified;
-            menuPanel.buttonShopIdentify.isVisible = shopIdentifyVisible;
+            menuPanel.buttonShopIdentify.isVisible = isShop && !item.isIdentified;
             // The 50 gold checked here is the amount OnClickShopIdentify deducts.
             menuPanel.buttonShopIdentify.isEnable = game.player.gold >= MyGame.shopIdentifyGold;
             menuPanel.buttonShopIdentify.text = StringResource.GetString("GameIdentify") + MyGame.shopIdentifyGold.ToString() + "G";
@@ -994,13 +992,11 @@ public class Manager : MonoBehaviour
         // white.
         if(changeFrame > 0)
         {
-            Hsv hsv = new Hsv(0.333f, brightness, 1f);
-            color = hsv.ToColor();
+            color = new Hsv(0.333f, brightness, 1f).ToColor();
         }
         else if(changeFrame < 0)
         {
-            Hsv hsv = new Hsv(0f / 360f, brightness, 1f);
-            color = hsv.ToColor();
+            color = new Hsv(0f / 360f, brightness, 1f).ToColor();
         }
 
         infoStatusRow.textName.text = name;
@@ -1924,8 +1920,7 @@ public class Manager : MonoBehaviour
         if(s == string.Empty) { return null; }
         try
         {
-            var gameData = MyGame.Deserialize(s);
-            return gameData;
+            return MyGame.Deserialize(s);
         }
         catch(Exception)
         {
@@ -2272,7 +2267,7 @@ public class Manager : MonoBehaviour
                     // Any partial step is moved into moveDelta and the local offset is zeroed, so
                     // the player stops on a tile while the menu is open.
                     game.player.moveDelta += game.player.localPosition;
-                    game.player.localPosition = (FVector2)Vector2.zero;
+                    game.player.localPosition = Vector2.zero;
                 }
             }
         });
@@ -2773,7 +2768,7 @@ public class Manager : MonoBehaviour
         });
     }
 
-    Metrogue.DrawContext drawContext;
+    DrawContext drawContext;
 
     private void DrawHeaderBar()
     {

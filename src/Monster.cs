@@ -211,8 +211,7 @@ namespace Metrogue
 
 					if (isExist)
 					{
-						var itemId2 = game.random.Next(2) != 0 ? ItemData.getItemId("food") : ItemData.getItemId("gold");
-						itemId = itemId2;
+						itemId = game.random.Next(2) != 0 ? ItemData.getItemId("food") : ItemData.getItemId("gold");
 					}
 				}
 
@@ -821,7 +820,7 @@ namespace Metrogue
 				}
 			}
 
-			moveDelta2 = (FVector2)((Vector2)(this.mapPosition - nextPosition) * 64);
+			moveDelta2 = (Vector2)(this.mapPosition - nextPosition) * 64;
 			mapPosition = nextPosition;
 			isDisturbed = true;
 			isSleep = false;
@@ -851,7 +850,7 @@ namespace Metrogue
 				int textRadius = 10;
 				Vector2 pos = new Vector2(rect.Right - 2 - textRadius, rect.Top + 2 + textRadius);
 				dc.Draw(dc.texCircle, new Rectangle((int)(pos.x - textRadius), (int)(pos.y - textRadius), textRadius * 2, textRadius * 2), Color.black);
-				dc.DrawString(rightTopText, pos, (Color)textColor, 0.35f, TextAnchor.MiddleCenter);
+				dc.DrawString(rightTopText, pos, textColor, 0.35f, TextAnchor.MiddleCenter);
 			}
 		}
 	}

@@ -167,8 +167,7 @@ namespace Metrogue
 		/// </summary>
 		public void Save ()
 		{
-			string text = Serialize();
-			PlayerPrefs.SetString(gameName, text);
+			PlayerPrefs.SetString(gameName, Serialize());
 			PlayerPrefs.Save();
 			Debug.Log("Save " + gameName);
 		}
@@ -356,8 +355,7 @@ namespace Metrogue
 			player.targetColor = player.color = playerColor;
 
 			//ゲーム開始時にこれだけ初期化。
-			MapOrder mapOrder = CreateMapOrder(floorLevel);
-			CreateMap(mapOrder);
+			CreateMap(CreateMapOrder(floorLevel));
 			gameMode = GameMode.StairsOut;
 			gameModeFrame = 0;
 		}
@@ -1043,8 +1041,7 @@ namespace Metrogue
 						item.alpha = 1.0f;
 					}
 
-					Rectangle rect = item.dispRectangle;
-					if (rect.Intersects(player.dispRectangleStore)) {
+					if (item.dispRectangle.Intersects(player.dispRectangleStore)) {
 						item.isRemove = true;
 					}
 				}
@@ -1069,8 +1066,7 @@ namespace Metrogue
 						monster.alpha = 1.0f;
 					}
 
-					Rectangle rect = monster.dispRectangle;
-					if (rect.Intersects(player.dispRectangleStore)) {
+					if (monster.dispRectangle.Intersects(player.dispRectangleStore)) {
 						monster.isRemove = true;
 					}
 				}
@@ -1140,7 +1136,7 @@ namespace Metrogue
 			monster.isAwake = false;
 			monster.radius = 30f;
 			monster.moveFrame = random.Next(2);
-			monster.color = (Color32S)new Hsv((float)random.NextDouble(), 0.8f, 0.9f).ToColor();
+			monster.color = new Hsv((float)random.NextDouble(), 0.8f, 0.9f).ToColor();
 			monster.color.g = (byte)(monster.color.g * 6 / 8);
 			monster.color.r = (byte)(monster.color.r * 7 / 8);
 			monster.targetColor = monster.color;
@@ -1597,8 +1593,7 @@ namespace Metrogue
 							player.OnMove(te.delta);
 						}
 						else if (te.type == TouchEventType.DoubleTap) {
-							bool result = player.OnAction();
-							if (result) {
+							if (player.OnAction()) {
 								return;
 							}
 						}
@@ -1759,8 +1754,7 @@ namespace Metrogue
 				if (monster.isDead) {
 					continue;
 				}
-				bool r = monster.DecideAction();
-				if (r) {
+				if (monster.DecideAction()) {
 					isMonsterAction = true;
 				}
 			}
@@ -1843,8 +1837,7 @@ namespace Metrogue
 
 		public bool isMovable(IVector2 p)
 		{
-			int value = map[p];
-			return Map.isMovable(value);
+			return Map.isMovable(map[p]);
 		}
 
 		public Monster getMonster(IVector2 p)

@@ -1023,7 +1023,7 @@ namespace Metrogue
 
             for (int i = 0; i < loop; i++)
             {
-                this.OnMoveSub(delta / (float)loop);
+                this.OnMoveSub(delta / loop);
             }
         }
 
