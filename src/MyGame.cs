@@ -392,13 +392,13 @@ namespace Metrogue
 			int absFloorLevel = Mathf.Abs(floorLevel);
 			if (floorLevel == 0 && isGameClear) {
 				int roomCount = 1;
-				int roomSize = maxFloor;
+				int mapSide = maxFloor;
 				return new MapOrder() {
 					absFloorLevel = absFloorLevel,
-					mapSize = new IVector2(roomSize, roomSize),
+					mapSize = new IVector2(mapSide, mapSide),
 					roomCount = roomCount,
-					minRoomSize = roomSize - 2,
-					maxRoomSize = roomSize - 2,
+					minRoomSize = mapSide - 2,
+					maxRoomSize = mapSide - 2,
 					monsterRate = 50,
 					monsterHouseRate = 5,
 					trapRate = 0,
@@ -412,10 +412,10 @@ namespace Metrogue
 				int roomCount = random.Next(averageRoomCount - 1, averageRoomCount + 1);
 				// The ground floor uses a 10x10 map, so the room loop may give up early when rooms
 				// stop fitting.
-				int roomSize = floorLevel == 0 ? 10: maxFloor;
+				int mapSide = floorLevel == 0 ? 10: maxFloor;
 				return new MapOrder() {
 					absFloorLevel = absFloorLevel,
-					mapSize = new IVector2(roomSize, roomSize),
+					mapSize = new IVector2(mapSide, mapSide),
 					roomCount = roomCount,
 					minRoomSize = 4,
 					maxRoomSize = Mathf.Max(6, 10 - absFloorLevel / 5),
@@ -744,11 +744,11 @@ namespace Metrogue
 			items = new List<Item>();
 			if (!isGameClear) {
 				// Base of 5 chests plus luck: LuckPoint 29 adds 0..3 more.
-				int countData = 5 + random.Next((player.LuckPoint + 1) * 10 / 100 + 1);
+				int ironBoxCount = 5 + random.Next((player.LuckPoint + 1) * 10 / 100 + 1);
 				if (floorLevel == 0) {
-					countData = 0;
+					ironBoxCount = 0;
 				}
-				for (int i = 0; i < countData; ++i) {
+				for (int i = 0; i < ironBoxCount; ++i) {
 					IVector2 ironBox;
 					while (true) {
 						ironBox.x = random.Next(map.Width);
@@ -774,10 +774,10 @@ namespace Metrogue
 			else if (mapOrder.initialPlayer == InitialPlayer.Start) {
 				// The player starts in the room holding the entry stairs, on any cell except a
 				// Hole.
-				IVector2 p1 = !isUnderground ? map.DownStairsPosition : map.UpStairsPosition;
-				Room r1 = map.getRoom(p1);
+				IVector2 entryStairsPosition = !isUnderground ? map.DownStairsPosition : map.UpStairsPosition;
+				Room startRoom = map.getRoom(entryStairsPosition);
 				while (true) {
-					player.mapPosition = new IVector2(r1.lx + random.Next(r1.dx), r1.ty + random.Next(r1.dy));
+					player.mapPosition = new IVector2(startRoom.lx + random.Next(startRoom.dx), startRoom.ty + random.Next(startRoom.dy));
 					if (map[player.mapPosition] != (byte)Map.Type.Hole) {
 						break;
 					}
@@ -797,8 +797,8 @@ namespace Metrogue
 			monsters = new List<Monster>();
 			if (!isGameClear) {
 				int monsterCount = 5 + random.Next(11);
-				List<int> ml = GetMonsterList(mapOrder.absFloorLevel);
-				if (ml.Count > 0) {
+				List<int> monsterIds = GetMonsterList(mapOrder.absFloorLevel);
+				if (monsterIds.Count > 0) {
 					for (int i = 0; i < monsterCount; ++i) {
 						IVector2 pMonster;
 						while (true) {
@@ -808,16 +808,16 @@ namespace Metrogue
 								break;
 							}
 						}
-						int monsterId = ml[random.Next(ml.Count)];
+						int monsterId = monsterIds[random.Next(monsterIds.Count)];
 						monsters.Add(CreateMonster(pMonster, monsterId));
 					}
 
 					// Monster houses appear only deeper than floor 5, each room with 10% chance,
 					// and use monsters from three floors deeper.
-					double mhr = mapOrder.absFloorLevel > 5 ? 0.1: 0;//mhr = Monster House Ratio
-					List<int> ml2 = GetMonsterList(mapOrder.absFloorLevel + 3);
+					double monsterHouseRatio = mapOrder.absFloorLevel > 5 ? 0.1: 0;
+					List<int> houseMonsterIds = GetMonsterList(mapOrder.absFloorLevel + 3);
 					foreach (var room in rooms) {
-						if (random.NextDouble() < mhr) {
+						if (random.NextDouble() < monsterHouseRatio) {
 							int monsterCount2 = 15 + random.Next(11);
 							for (int i2 = 0; i2 < monsterCount2; ++i2) {
 								// 50 tries per monster; a crowded room yields fewer than requested
@@ -827,7 +827,7 @@ namespace Metrogue
 									pMonster.x = room.lx + random.Next(room.dx);
 									pMonster.y = room.ty + random.Next(room.dy);
 									if (map[pMonster] == (byte)Map.Type.Room && pMonster != player.mapPosition && getMonster(pMonster) == null) {
-										int monsterId = ml2[random.Next(ml2.Count)];
+										int monsterId = houseMonsterIds[random.Next(houseMonsterIds.Count)];
 										monsters.Add(CreateMonster(pMonster, monsterId));
 										break;
 									}
@@ -876,10 +876,10 @@ namespace Metrogue
 					shopItems.AddRange(Item.shopEquipItems3);
 				}
 			
-				int shopRandomItemCount = 3 + Mathf.Abs(floorLevel) / 2;
+				int maxShopRandomItemCount = 3 + Mathf.Abs(floorLevel) / 2;
 				// Random extra stock: floor 10 gives 8, so 4..7 items are added.
-				var shopRandomItemCount1 = random.Next(shopRandomItemCount / 2, shopRandomItemCount);
-				for (int i = 0; i < shopRandomItemCount1; ++i) {
+				var shopRandomItemCount = random.Next(maxShopRandomItemCount / 2, maxShopRandomItemCount);
+				for (int i = 0; i < shopRandomItemCount; ++i) {
 					int newItemId = ItemData.CreateRandomShopItemId(random, Mathf.Abs(floorLevel));
 					Item newItem = CreateItem(new IVector2(0, 0), newItemId, 0);
 					// Shop items never carry a negative revision.
@@ -887,19 +887,19 @@ namespace Metrogue
 						newItem.revision = -newItem.revision;
 					}
 
-					bool isFind = false;
+					bool isFound = false;
 					foreach (var item1 in shopItems) {
 						// An identical item raises the existing stock instead of being listed
 						// twice; stock at 0 or below is left unchanged.
 						if (item1.itemId == newItem.itemId && item1.count == newItem.count && item1.revision == newItem.revision) {
-							isFind = true;
+							isFound = true;
 							if (item1.stockCount > 0) {
 								++item1.stockCount;
 							}
 							break;
 						}
 					}
-					if (isFind) {
+					if (isFound) {
 						continue;
 					}
 
@@ -944,10 +944,10 @@ namespace Metrogue
 		public Item CreateItem(IVector2 p)
 		{
             int absFloorLevel = Mathf.Abs(floorLevel);
-            Item ent = player.SearchItem(ItemData.getItemId("aExit"));
-            if (ent != null)
+            Item exitAmulet = player.SearchItem(ItemData.getItemId("aExit"));
+            if (exitAmulet != null)
             {
-                absFloorLevel = ItemData.get(ent.itemId).floor;
+                absFloorLevel = ItemData.get(exitAmulet.itemId).floor;
             }
 
             int itemCount = 0;
@@ -968,8 +968,8 @@ namespace Metrogue
             {
                 // Items past floor 10 may arrive unidentified: on floor 30, 20% of non-gold,
                 // non-food items are unidentified.
-                double knownRatio = (absFloorLevel - 10) / 100.0;
-                item.isIdentified = random.NextDouble() >= knownRatio;
+                double unidentifiedRatio = (absFloorLevel - 10) / 100.0;
+                item.isIdentified = random.NextDouble() >= unidentifiedRatio;
             }
             return item;
         }
@@ -993,7 +993,7 @@ namespace Metrogue
         }
 
 		//Illusion
-		public void InitializeIllusion(int mx, int my, int monsterCount, int itemCount)
+		public void InitializeIllusion(int mapWidth, int mapHeight, int monsterCount, int itemCount)
 		{
 			illusionMonsters = new List<Monster>();
 			for (int i = 0; i < monsterCount; ++i) {
@@ -1279,18 +1279,18 @@ namespace Metrogue
 				// WarpOut plays the reverse.
 				player.viewDelta.y -= gameModeFrame;
 				if (++gameModeFrame == 40) {
-					IVector2 wp;
+					IVector2 warpPosition;
 					while (true) {
-						wp = new IVector2(random.Next(map.Width), random.Next(map.Height));
-						if (map[wp] != (byte)Map.Type.Room) {
+						warpPosition = new IVector2(random.Next(map.Width), random.Next(map.Height));
+						if (map[warpPosition] != (byte)Map.Type.Room) {
 							continue;
 						}
-						if (getMonster(wp) != null) {
+						if (getMonster(warpPosition) != null) {
 							continue;
 						}
 						break;
 					}
-					player.mapPosition = wp;
+					player.mapPosition = warpPosition;
 					gameMode = GameMode.WarpOut;
 					gameModeFrame = 0;
 					viewPosition = player.dispCenterPosition;
@@ -1316,10 +1316,10 @@ namespace Metrogue
 						isGameClear = true;
 					}
 
-					Item item01 = player.SearchItem(ItemData.getItemId("aExit"));
+					Item exitAmulet = player.SearchItem(ItemData.getItemId("aExit"));
 					// With "aExit" held and the game not yet cleared, the floor is built with the
 					// parameters of that item's floor.
-					MapOrder mapOrder = CreateMapOrder(!isGameClear && item01 != null ? ItemData.get(item01.itemId).floor: newFloorLevel);
+					MapOrder mapOrder = CreateMapOrder(!isGameClear && exitAmulet != null ? ItemData.get(exitAmulet.itemId).floor: newFloorLevel);
 					mapOrder.initialPlayer = InitialPlayer.Random;
 					// floorLevel must update before CreateMap because the build reads it for
 					// stairs, shop and items.
@@ -1461,10 +1461,10 @@ namespace Metrogue
 					else {
 						//壁まで飛んでいったのでこのターンはお終い。
 						int value = map[throwItem.mapPosition];
-						IVector2 vv = throwItem.mapPosition - player.mapPosition;
+						IVector2 offsetFromPlayer = throwItem.mapPosition - player.mapPosition;
 						// Flight stops 5 or more cells from the player or on a cell a thrown item
 						// cannot pass.
-						if (vv.axisLength >= 5 || !Map.isThrowMovable(value)) {
+						if (offsetFromPlayer.axisLength >= 5 || !Map.isThrowMovable(value)) {
 							throwItem = null;
 							gameMode = GameMode.Normal;
 							ClearGestures();
@@ -1512,15 +1512,15 @@ namespace Metrogue
 			if (gameMode == GameMode.Rod) {
 				// The rod effect fires at frame 30 here because the frame target reuses maxFloor.
 				if (++gameModeFrame == maxFloor) {
-					List<Monster> monsters = getRodLineMonsters(false);
+					List<Monster> lineMonsters = getRodLineMonsters(false);
 					switch (rodItemId) {
 						case "rPushAway":
-							foreach (var monster in monsters) {
+							foreach (var monster in lineMonsters) {
 								monster.PushAway(Dir4Vector.getDir(player.dir));
 							}
 							break;
 						case "rFast":
-							foreach (var monster in monsters) {
+							foreach (var monster in lineMonsters) {
 								if (!monster.isFast) {
 									monster.isFast = true;
 									AddLog(string.Format(StringResource.GetString("GameRodFast"), monster.Name));
@@ -1528,7 +1528,7 @@ namespace Metrogue
 							}
 							break;
 						case "rSlow":
-							foreach (var monster in monsters) {
+							foreach (var monster in lineMonsters) {
 								if (!monster.isSlow) {
 									monster.isSlow = true;
 									AddLog(string.Format(StringResource.GetString("GameRodSlow"), monster.Name));
@@ -1536,7 +1536,7 @@ namespace Metrogue
 							}
 							break;
 						case "rSleep":
-							foreach (var monster in monsters) {
+							foreach (var monster in lineMonsters) {
 								if (!monster.isSleep) {
 									monster.isSleep = true;
 									AddLog(string.Format(StringResource.GetString("GameRodSleep"), monster.Name));
@@ -1544,7 +1544,7 @@ namespace Metrogue
 							}
 							break;
 						case "rConfuse":
-							foreach (var monster in monsters) {
+							foreach (var monster in lineMonsters) {
 								if (!monster.isConfused) {
 									monster.isConfused = true;
 									AddLog(string.Format(StringResource.GetString("GameRodConfused"), monster.Name));
@@ -1552,7 +1552,7 @@ namespace Metrogue
 							}
 							break;
 						case "rSeal":
-							foreach (var monster in monsters) {
+							foreach (var monster in lineMonsters) {
 								if (!monster.isSealed) {
 									monster.isSealed = true;
 									AddLog(string.Format(StringResource.GetString("GameRodSealed"), monster.Name));
@@ -1560,7 +1560,7 @@ namespace Metrogue
 							}
 							break;
 						case "rThunder":
-							foreach (var monster in monsters) {
+							foreach (var monster in lineMonsters) {
 								int damage = 5 + player.level + random.Next(0, 5);
 								AddLog(string.Format(StringResource.GetString("GameDamage"), monster.Name, damage));
 								monster.Attacked(damage);
@@ -1706,14 +1706,14 @@ namespace Metrogue
 			// From floor 20, up to 5 wandering monsters can spawn on a corridor more than 5 cells
 			// from the player, 10% chance per turn.
 			if (Mathf.Abs(floorLevel) >= 20 && wanderingMonsterCount < 5 && random.NextDouble() < 0.1f) {
-				IVector2 wp = new IVector2();
-				wp.x = random.Next(map.Width);
-				wp.y = random.Next(map.Height);
-				if (map[wp] == (byte)Map.Type.Corridor) {
-					if ((wp - player.mapPosition).axisDistance > 5 && getMonster(wp) == null) {
-						List<int> ml = GetMonsterList(Mathf.Abs(floorLevel));
-						int monsterId = ml[random.Next(ml.Count)];
-						monsters.Add(CreateMonster(wp, monsterId));
+				IVector2 spawnPosition = new IVector2();
+				spawnPosition.x = random.Next(map.Width);
+				spawnPosition.y = random.Next(map.Height);
+				if (map[spawnPosition] == (byte)Map.Type.Corridor) {
+					if ((spawnPosition - player.mapPosition).axisDistance > 5 && getMonster(spawnPosition) == null) {
+						List<int> monsterIds = GetMonsterList(Mathf.Abs(floorLevel));
+						int monsterId = monsterIds[random.Next(monsterIds.Count)];
+						monsters.Add(CreateMonster(spawnPosition, monsterId));
 						++wanderingMonsterCount;
 					}
 				}
@@ -1879,21 +1879,21 @@ namespace Metrogue
 			return result;
 		}
 		/// <summary>
-		/// Monsters 1..4 cells ahead by next position; with isAscent false the farthest come first.
+		/// Monsters 1..4 cells ahead by next position; with isAscending false the farthest come first.
 		/// </summary>
-		public List<Monster> getRodLineMonsters(bool isAscent)
+		public List<Monster> getRodLineMonsters(bool isAscending)
 		{
 			List<Monster> result = new List<Monster>();
-			Dir4 d4 = Dir4Vector.getDir(player.dir);
-			IVector2 v = Dir4Vector.get(d4);
+			Dir4 facing = Dir4Vector.getDir(player.dir);
+			IVector2 v = Dir4Vector.get(facing);
 			for (int i = 1; i <= 4; ++i) {
-				int n = !isAscent ? 5 - i: i;
-				IVector2 nv = player.mapPosition + v * n;
+				int distance = !isAscending ? 5 - i: i;
+				IVector2 cellPosition = player.mapPosition + v * distance;
 				foreach (Monster monster in monsters) {
 					if (monster.isDead) {
 						continue;
 					}
-					if (monster.nextPosition == nv) {
+					if (monster.nextPosition == cellPosition) {
 						result.Add(monster);
 					}
 				}
