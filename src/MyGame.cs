@@ -1662,7 +1662,7 @@ namespace Metrogue
 			}
 
 			player.ResumeByAutoPotion();
-			player.ResumeFrameStatus();
+			player.ResumeTempStatus();
 			player.ResumeStatus();
 
 			if (player.food > 0) {

@@ -282,17 +282,17 @@ namespace Metrogue
             game.player.items.Add(game.CreateItem(new IVector2(), ItemData.getItemId("pHeal"), 3, false));
             game.player.items.Add(game.CreateItem(new IVector2(), ItemData.getItemId("pUnPoison"), 3, false));
 
-            Item item = game.CreateItem(new IVector2(), ItemData.getItemId("wClub"), 1, true);
-            item.isEquip = true;
-            game.player.items.Add(item);
+            Item club = game.CreateItem(new IVector2(), ItemData.getItemId("wClub"), 1, true);
+            club.isEquip = true;
+            game.player.items.Add(club);
 
-            Item item2 = game.CreateItem(new IVector2(), ItemData.getItemId("arLeather"), 1, true);
-            item2.isEquip = true;
-            game.player.items.Add(item2);
+            Item armor = game.CreateItem(new IVector2(), ItemData.getItemId("arLeather"), 1, true);
+            armor.isEquip = true;
+            game.player.items.Add(armor);
 
-            Item item3 = game.CreateItem(new IVector2(), ItemData.getItemId("shLeather"), 1, true);
-            item3.isEquip = true;
-            game.player.items.Add(item3);
+            Item shield = game.CreateItem(new IVector2(), ItemData.getItemId("shLeather"), 1, true);
+            shield.isEquip = true;
+            game.player.items.Add(shield);
 
             game.AddLog("  " + StringResource.GetString("GameOpening2"));
             game.AddLog(" " + string.Format(StringResource.GetString("GameOpening1"), game.player.name));
@@ -652,18 +652,19 @@ namespace Metrogue
 
             // dir and dispDir are angles in 16-bit units (65536 = full turn). Masking the
             // difference with 0xFFFF and folding values of 32768 or more into the negative range
-            // picks the shorter way round, e.g. dir 1000, dispDir 65000 gives dd 1536, not -64000.
-            int dd = (this.dir - this.dispDir) & 0xFFFF;
+            // picks the shorter way round, e.g. dir 1000, dispDir 65000 gives dirDiff 1536, not
+            // -64000.
+            int dirDiff = (this.dir - this.dispDir) & 0xFFFF;
 
-            if (dd >= 32768)
+            if (dirDiff >= 32768)
             {
-                dd -= 65536;
+                dirDiff -= 65536;
             }
 
             // The displayed direction closes one eighth of the remaining gap each frame, so the
             // arrow eases toward dir instead of snapping. Integer division stops it once the gap
             // is under 8 units.
-            this.dispDir += dd / 8;
+            this.dispDir += dirDiff / 8;
 
             game.map.ToVisible(this.mapPosition);
 
@@ -724,18 +725,18 @@ namespace Metrogue
         {
             for (; ; )
             {
-                Item autoPotion = null;
+                Item potionRing = null;
 
                 foreach (Item item in this.equipRing)
                 {
                     if (item.id == "oPotion")
                     {
-                        autoPotion = item;
+                        potionRing = item;
                         break;
                     }
                 }
 
-                if (autoPotion == null)
+                if (potionRing == null)
                 {
                     return;
                 }
@@ -747,7 +748,7 @@ namespace Metrogue
                     if (item != null)
                     {
                         this.UseItem(item);
-                        Item.FallDownRevision(autoPotion);
+                        Item.FallDownRevision(potionRing);
 
                         continue;
                     }
@@ -760,7 +761,7 @@ namespace Metrogue
                     if (item != null)
                     {
                         this.UseItem(item);
-                        Item.FallDownRevision(autoPotion);
+                        Item.FallDownRevision(potionRing);
 
                         continue;
                     }
@@ -773,7 +774,7 @@ namespace Metrogue
                     if (item != null)
                     {
                         this.UseItem(item);
-                        Item.FallDownRevision(autoPotion);
+                        Item.FallDownRevision(potionRing);
 
                         continue;
                     }
@@ -801,7 +802,7 @@ namespace Metrogue
         /// <summary>
         /// Called per step; each temporary boost counts down and logs once as it reaches zero.
         /// </summary>
-        public void ResumeFrameStatus()
+        public void ResumeTempStatus()
         {
             if (this.tempApTurn > 0)
             {
@@ -1262,11 +1263,11 @@ namespace Metrogue
             Vector2 accel = Vector2.zero;
             // Only the last recorded acceleration is used; an empty list leaves accel at zero, so
             // no fling velocity is set.
-            int loop = this.accelList.Count - 1;
+            int lastIndex = this.accelList.Count - 1;
 
-            if (loop >= 0)
+            if (lastIndex >= 0)
             {
-                accel = this.accelList[loop];
+                accel = this.accelList[lastIndex];
             }
 
             // A fling speed is only kept when the last acceleration exceeds 15. Slower releases
@@ -1608,18 +1609,18 @@ namespace Metrogue
             // or when no ring or no pHeal is left.
             while (this.hp <= 0)
             {
-                Item autoPotion = null;
+                Item potionRing = null;
 
                 foreach (Item item in this.equipRing)
                 {
                     if (item.id == "oPotion")
                     {
-                        autoPotion = item;
+                        potionRing = item;
                         break;
                     }
                 }
 
-                if (autoPotion == null)
+                if (potionRing == null)
                 {
                     break;
                 }
@@ -1633,7 +1634,7 @@ namespace Metrogue
                     }
 
                     this.UseItem(item);
-                    Item.FallDownRevision(autoPotion);
+                    Item.FallDownRevision(potionRing);
                 }
             }
 
@@ -1648,7 +1649,7 @@ namespace Metrogue
             {
                 this.hp = 0;
 
-                int count = 0;
+                int nameWidth = 0;
 
                 // Rough display width of the name: printable ASCII counts 1, anything else counts
                 // 2. Names wider than 18 split the death message over two log lines. AddLog order
@@ -1657,15 +1658,15 @@ namespace Metrogue
                 {
                     if (ch >= '!' && ch <= '~')
                     {
-                        count++;
+                        nameWidth++;
                     }
                     else
                     {
-                        count += 2;
+                        nameWidth += 2;
                     }
                 }
 
-                if (count > 18)
+                if (nameWidth > 18)
                 {
                     game.AddLog("  " + StringResource.GetString("GamePlayerDead1"));
                     game.AddLog(string.Format(StringResource.GetString("GamePlayerDead0"), this.name));
