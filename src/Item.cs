@@ -391,9 +391,9 @@ namespace Metrogue {
         /// <summary>
         /// プレイヤー装備毎タイミングアップデート
         /// </summary>
-        public void UpdatePlayerItem(UnityEngine.Vector2 parentPosition,float f) {
+        public void UpdatePlayerItem(UnityEngine.Vector2 parentPosition,float rate) {
             UnityEngine.Vector2 pos = dispCenterPosition;
-            pos = UnityEngine.Vector2.Lerp(pos,parentPosition,f);
+            pos = UnityEngine.Vector2.Lerp(pos,parentPosition,rate);
             // Converts the display position to a tile index with 64-pixel tiles, rounding to the
             // nearest tile by adding 0.5. The remainder becomes localPosition relative to the tile
             // center, offset by 32.
@@ -599,8 +599,8 @@ namespace Metrogue {
                     }
                     if(id == "sMonster") {
                         IVector2 candidate = new IVector2(0,0);
-                        int loop = 100;
-                        for(; loop > 0; loop--) {
+                        int triesLeft = 100;
+                        for(; triesLeft > 0; triesLeft--) {
                             // Tries up to 100 random tiles within 3 tiles of the player in each
                             // direction, skipping the player's own tile. The spot must be floor or
                             // corridor with no monster on it.
@@ -614,7 +614,7 @@ namespace Metrogue {
                         }
                         // If no free tile is found, the summon point falls back to the player's
                         // own tile.
-                        if(loop == 0) candidate = game.player.mapPosition;
+                        if(triesLeft == 0) candidate = game.player.mapPosition;
                         game.summonPosition = candidate;
                         game.effects.Add(Effect.CreateEffectSummon(candidate,itemColor));
                         game.gameMode = GameMode.MonsterSummon;
@@ -623,8 +623,8 @@ namespace Metrogue {
                     }
                     if(id == "sItem") {
                         IVector2 candidate = new IVector2(0,0);
-                        int loop = 100;
-                        for(; loop > 0; loop--) {
+                        int triesLeft = 100;
+                        for(; triesLeft > 0; triesLeft--) {
                             candidate = game.player.mapPosition + new IVector2(game.random.Next(-3,4),game.random.Next(-3,4));
                             if(candidate == game.player.mapPosition) continue;
                             if(game.map[candidate] == (int)Map.Type.Room || game.map[candidate] == (int)Map.Type.Corridor) {
@@ -635,7 +635,7 @@ namespace Metrogue {
                                 }
                             }
                         }
-                        if(loop == 0) candidate = game.player.mapPosition;
+                        if(triesLeft == 0) candidate = game.player.mapPosition;
                         game.drawPosition = candidate;
                         game.effects.Add(Effect.CreateEffectSummon(candidate,itemColor));
                         game.gameMode = GameMode.ItemDraw;

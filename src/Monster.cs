@@ -89,14 +89,14 @@ namespace Metrogue
 			}
 		}
 		public int FollowRatio => monsterData.followRatio;
-		public int DropItem => (ItemData.getItemId(monsterData.dropItem));
+		public int DropItemId => (ItemData.getItemId(monsterData.dropItem));
 
-		public void Attacked(int attack)
+		public void Attacked(int damage)
 		{
 			isAttacked = true;
 			if (!isIdentified && game.player.isEquipRing("oIdentify"))
 				isIdentified = true;
-			hp -= attack;
+			hp -= damage;
 			color = Color.red;
 			if (hp <= 0) {
 				hp = 0;
@@ -149,15 +149,15 @@ namespace Metrogue
 				// this replaces the normal drop.
 				if (stolenItem != null)
 				{
-					var createItem = game.CreateItem(Map.isMovable(game.map[mapPosition]) ? mapPosition : game.player.mapPosition, ItemData.getItemId(stolenItem.id), 0, false);
-					createItem.count = stolenItem.count;
-					createItem.revision = stolenItem.revision;
-					game.items.Add(createItem);
+					var returnedItem = game.CreateItem(Map.isMovable(game.map[mapPosition]) ? mapPosition : game.player.mapPosition, ItemData.getItemId(stolenItem.id), 0, false);
+					returnedItem.count = stolenItem.count;
+					returnedItem.revision = stolenItem.revision;
+					game.items.Add(returnedItem);
 					stolenItem = null;
 					return;
 				}
 
-				var itemId = this.DropItem;
+				var itemId = this.DropItemId;
 				// The exit item is only dropped on floors at or below its listed floor; on
 				// shallower floors it becomes food or gold.
 				if (itemId == ItemData.getItemId("aExit") && Mathf.Abs(game.floorLevel) < ItemData.get(itemId).floor)
@@ -187,9 +187,9 @@ namespace Metrogue
 				if ((ItemData.get(itemId).flag & ItemFlag.OnlyOne) != 0)
 				{
 					bool isExist = false;
-					foreach (var _item in game.items)
+					foreach (var floorItem in game.items)
 					{
-						if (_item.itemId == itemId)
+						if (floorItem.itemId == itemId)
 						{
 							isExist = true;
 							break;
@@ -405,12 +405,12 @@ namespace Metrogue
 					{
 						// ブレイクアウト
 						int length = 4;
-						IVector2 p = new IVector2(0, 0);
+						IVector2 pushOffset = new IVector2(0, 0);
 						bool isHitWall = false;
 						for (int i = 1; i <= length; i++)
 						{
-							var _position = game.player.mapPosition + addVector;
-							if (!Map.isMovable(game.map[_position]))
+							var nextPlayerPosition = game.player.mapPosition + addVector;
+							if (!Map.isMovable(game.map[nextPlayerPosition]))
 							{
 								damage = (length + 1) - i;
 								game.player.Attacked(damage);
@@ -419,16 +419,16 @@ namespace Metrogue
 								isHitWall = true;
 								break;
 							}
-							if (game.getMonster(_position) != null)
+							if (game.getMonster(nextPlayerPosition) != null)
 							{
 								break;
 							}
 							game.player.mapPosition += addVector;
-							p -= addVector;
+							pushOffset -= addVector;
 						}
-						// p holds the reverse of the distance moved, so the sprite starts at its
+						// pushOffset holds the reverse of the distance moved, so the sprite starts at its
 						// old place and slides on screen to the new tile.
-						game.player.moveDelta += (FVector2)p * 64;
+						game.player.moveDelta += (FVector2)pushOffset * 64;
 						game.AddLog(string.Format(StringResource.GetString("AttackPlayerPushAway"), Name));
 						if (isHitWall)
 							game.AddLog(string.Format(StringResource.GetString("AttackPlayerPushAwayWallHit"), damage));
@@ -449,9 +449,9 @@ namespace Metrogue
 						for (int i = 0; i < itemCount; i++)
 						{
 							int checkIndex = (startIndex + i) % itemCount;
-							var _item = game.player.items[checkIndex];
+							var playerItem = game.player.items[checkIndex];
 							// 必ず装備中のアイテムでないことを確認
-							if (!_item.isEquip)
+							if (!playerItem.isEquip)
 							{
 								stealIndex = checkIndex;
 								break;
@@ -723,23 +723,23 @@ namespace Metrogue
 				}
 			}
 
-			var d1 = Dir4Vector.getDir(vector);
-			var d2 = Dir4Vector.getSubDir(vector);
+			var mainDir = Dir4Vector.getDir(vector);
+			var subDir = Dir4Vector.getSubDir(vector);
 			// It tries the main direction first when the path is straight, and picks the main or
 			// side direction at random when it is diagonal; if both are blocked it moves in a
 			// random direction.
 			if (vector.x == 0 || vector.y == 0 || game.random.Next(2) == 0)
 			{
-				if (Move(ref position, d1))
+				if (Move(ref position, mainDir))
 					return;
-				if (Move(ref position, d2))
+				if (Move(ref position, subDir))
 					return;
 			}
 			else
 			{
-				if (Move(ref position, d2))
+				if (Move(ref position, subDir))
 					return;
-				if (Move(ref position, d1))
+				if (Move(ref position, mainDir))
 					return;
 			}
 			Move(ref position, (Dir4)game.random.Next((int)Dir4.Max));
