@@ -721,7 +721,7 @@ public class Manager : MonoBehaviour
         }
 
         UpdateItemButtonEnable();
-        UpdateStatus1();
+        UpdateStatusPage();
     }
 
     void UpdateInfoEquip()
@@ -957,7 +957,7 @@ public class Manager : MonoBehaviour
         menuPanel.statusPage.statusRowScore.textName.text = StringResource.GetString("GameScore");
     }
 
-    void UpdateStatus1()
+    void UpdateStatusPage()
     {
         menuPanel.statusPage.textName.text = game.player.name;
         menuPanel.statusPage.statusRowFloor.textValue.text = game.floorTextJp;
@@ -978,14 +978,14 @@ public class Manager : MonoBehaviour
         }
     }
 
-    void UpdateStatus2(StatusRow infoStatusRow, string name, string value, bool isUp, int changeFrame)
+    void UpdateInfoStatusRow(StatusRow infoStatusRow, string name, string value, bool isUp, int changeFrame)
     {
         Color color = Color.white;
         // Pulse phase: shifting by 13 and masking to 16 bits advances 8192/65536 of a turn per
         // frame, which is one full sine cycle every 8 frames. Lerp clamps the -0.25..0.75 result
         // to 0..1.
-        float flick = Mathf.Sin(6.2831855f * ((this.totalFrame << 13) & 0xffff) / 65536f) * 0.5f + 0.25f;
-        float brightness = Mathf.Lerp(0.5f, 1f, flick);
+        float pulse = Mathf.Sin(Mathf.PI * 2 * ((this.totalFrame << 13) & 0xffff) / 65536f) * 0.5f + 0.25f;
+        float brightness = Mathf.Lerp(0.5f, 1f, pulse);
 
         // The sign of changeFrame chooses the colour: positive means the stat just went up (hue
         // 0.333, green), negative means it just went down (hue 0, red), and zero leaves the value
@@ -1005,12 +1005,12 @@ public class Manager : MonoBehaviour
         infoStatusRow.textArrow.enabled = isUp;
     }
 
-    void SetStatus2()
+    void UpdateInfoStatusRows()
     {
-        UpdateStatus2(infoPanel.statusRowAttack, StringResource.GetString("GameAP"), game.player.AttackPoint.ToString(), game.player.tempApTurn > 0, game.player.changeFrameAp);
-        UpdateStatus2(infoPanel.statusRowDefense, StringResource.GetString("GameAC"), game.player.ArmorClass.ToString(), game.player.tempAcTurn > 0, game.player.changeFrameAc);
-        UpdateStatus2(infoPanel.statusRowAgility, StringResource.GetString("GameAG"), game.player.Agility.ToString(), game.player.tempAgTurn > 0, game.player.changeFrameAg);
-        UpdateStatus2(infoPanel.statusRowLuck, StringResource.GetString("GameLP"), game.player.LuckPoint.ToString(), false, 0);
+        UpdateInfoStatusRow(infoPanel.statusRowAttack, StringResource.GetString("GameAP"), game.player.AttackPoint.ToString(), game.player.tempApTurn > 0, game.player.changeFrameAp);
+        UpdateInfoStatusRow(infoPanel.statusRowDefense, StringResource.GetString("GameAC"), game.player.ArmorClass.ToString(), game.player.tempAcTurn > 0, game.player.changeFrameAc);
+        UpdateInfoStatusRow(infoPanel.statusRowAgility, StringResource.GetString("GameAG"), game.player.Agility.ToString(), game.player.tempAgTurn > 0, game.player.changeFrameAg);
+        UpdateInfoStatusRow(infoPanel.statusRowLuck, StringResource.GetString("GameLP"), game.player.LuckPoint.ToString(), false, 0);
     }
 
     void OpenItemMenu()
@@ -1153,7 +1153,7 @@ public class Manager : MonoBehaviour
         menuInputPanel.gameObject.SetActive(isMenuOpenAndOpening);
         inputPanel.gameObject.SetActive(!isMenuOpenAndOpening);
 
-        if(isMenuOpened) { UpdateItemMenu(); }
+        if(isMenuOpened) { FixedUpdateItemMenu(); }
 
         bool isInfoEquipVisible;
         if(game.gameMode == GameMode.ItemMenu || game.gameMode == GameMode.ItemMenuOpen)
@@ -1191,8 +1191,8 @@ public class Manager : MonoBehaviour
         textBox.offsetY = -80f * game.logSlideY;
         textBox.isEnable = game.infoWindow == InfoWindow.Log;
 
-        // Flash length in fixed frames. The sign stores the direction for UpdateStatus2; the value
-        // itself is counted down elsewhere.
+        // Flash length in fixed frames. The sign stores the direction for UpdateInfoStatusRow; the
+        // value itself is counted down elsewhere.
         int changeStatusFrame = 120;
         if(game.player.AttackPoint > attackPoint)
         {
@@ -1219,7 +1219,7 @@ public class Manager : MonoBehaviour
             game.player.changeFrameAg = -changeStatusFrame;
         }
 
-        SetStatus2();
+        UpdateInfoStatusRows();
     }
 
     void ScrollIntoViewItemList(int index)
@@ -1230,7 +1230,7 @@ public class Manager : MonoBehaviour
     {
     }
 
-    void UpdateItemMenu()
+    void FixedUpdateItemMenu()
     {
         int shopBeforeIndex = shopScroll.itemSelectedIndex;
         int itemBeforeIndex = itemScroll.itemSelectedIndex;
@@ -1312,13 +1312,13 @@ public class Manager : MonoBehaviour
                             else if(itemMenuDrag == ItemMenuDrag.MenuPage)
                             {
                                 pageCapture = false;
-                                float lowVel = 10f;
+                                float projectSteps = 10f;
                                 // Projects the release ten steps ahead using the final delta, so a
                                 // quick short flick can still turn the page. For example, pageX
                                 // 100 with delta.x -20 gives 100 + 200 = 300, which is above 240,
                                 // so the next page is chosen. Pages wrap at both ends.
-                                float lowDiff = pageX - touch.delta.x * lowVel;
-                                if(lowDiff > 480f / 2f)
+                                float projectedPageX = pageX - touch.delta.x * projectSteps;
+                                if(projectedPageX > 480f / 2f)
                                 {
                                     pageIndex = (pageIndex + 1) % pageList.Count;
                                     // pageX is shifted by one page width so the new page starts
@@ -1327,7 +1327,7 @@ public class Manager : MonoBehaviour
                                     pageX -= 480f;
                                     game.SetEndPrompt(MyGame.Prompt.PageSlide);
                                 }
-                                else if(lowDiff < -480f / 2f)
+                                else if(projectedPageX < -480f / 2f)
                                 {
                                     pageIndex = (pageIndex - 1 + pageList.Count) % pageList.Count;
                                     pageX += 480f;
@@ -1608,27 +1608,27 @@ public class Manager : MonoBehaviour
         textStatusBanner1.text = sbStatus1.ToString();
 
         // ステータスバナー
-        StringBuilder sbStatus = new StringBuilder();
+        StringBuilder sbStatus2 = new StringBuilder();
         if(game.player.tempApTurn > 0)
         {
-            sbStatus.Append(' ');
-            sbStatus.Append(StringResource.GetString("GameAp"));
-            sbStatus.Append("↑");
+            sbStatus2.Append(' ');
+            sbStatus2.Append(StringResource.GetString("GameAp"));
+            sbStatus2.Append("↑");
         }
         if(game.player.tempAcTurn > 0)
         {
-            sbStatus.Append(' ');
-            sbStatus.Append(StringResource.GetString("GameAc"));
-            sbStatus.Append("↑");
+            sbStatus2.Append(' ');
+            sbStatus2.Append(StringResource.GetString("GameAc"));
+            sbStatus2.Append("↑");
         }
         if(game.player.tempAgTurn > 0)
         {
-            sbStatus.Append(' ');
-            sbStatus.Append(StringResource.GetString("GameAg"));
-            sbStatus.Append("↑");
+            sbStatus2.Append(' ');
+            sbStatus2.Append(StringResource.GetString("GameAg"));
+            sbStatus2.Append("↑");
         }
-        textStatusBanner2.text = sbStatus.ToString();
-        int visibleStatus = (sbStatus1.Length == 0 && sbStatus.Length == 0) ? 0 : 1;
+        textStatusBanner2.text = sbStatus2.ToString();
+        int visibleStatus = (sbStatus1.Length == 0 && sbStatus2.Length == 0) ? 0 : 1;
         // The banner slides in or out by 10% of the remaining distance each refresh. Text is
         // cleared only once it is nearly hidden, so it does not vanish while still visible.
         statusBannerY = Mathf.Lerp(statusBannerY, visibleStatus, 0.1f);
