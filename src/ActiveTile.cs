@@ -11,7 +11,7 @@ namespace Metrogue
 		public FVector2 localPosition;
 		public Color32S color = new Color32S(0, 0, 0, 255);
 		public FVector2 moveDelta;
-		public FVector2 moveDelta2;
+		public FVector2 pushAwayDelta;
 		public float radius;
 		public Color32S targetColor;
 		public bool isOutline;
@@ -27,9 +27,9 @@ namespace Metrogue
 
 		public virtual float moveSpeed => 0.93f;
 
-		public virtual float moveSpeed2 => 0.8f;
+		public virtual float pushAwaySpeed => 0.8f;
 
-		public Vector2 dispCenterPosition => centerPosition + localPosition + moveDelta + moveDelta2;
+		public Vector2 dispCenterPosition => centerPosition + localPosition + moveDelta + pushAwayDelta;
 
 		/// <summary>
 		/// Cells are 64 px. Cell (2,3) is centred at (160,224).
@@ -110,9 +110,9 @@ namespace Metrogue
 		public virtual void Update()
 		{
 			// Offsets decay geometrically rather than linearly. A 64 px offset falls to about 31
-			// px after 10 updates at 0.93, while moveDelta2 at 0.8 keeps only about 11%.
+			// px after 10 updates at 0.93, while pushAwayDelta at 0.8 keeps only about 11%.
 			moveDelta *= moveSpeed;
-			moveDelta2 *= moveSpeed2;
+			pushAwayDelta *= pushAwaySpeed;
 
 			if (targetColor != color) { color = Color32S.Lerp(targetColor, color, 0.875f); }
 

@@ -85,7 +85,7 @@ namespace Metrogue
 			return list;
 		}
 
-		public static void WriteNull(this BinaryWriter bw, string s)
+		public static void WriteNullableString(this BinaryWriter bw, string s)
 		{
 			bw.Write(s != null);
 			if (s != null) {
@@ -145,7 +145,7 @@ namespace Metrogue
 			else if (type == typeof(float)) bw.Write((float)value);
 			else if (type == typeof(bool)) bw.Write((bool)value);
 			else if (type == typeof(byte)) bw.Write((byte)value);
-			else if (type == typeof(string)) bw.WriteNull((string)value);
+			else if (type == typeof(string)) bw.WriteNullableString((string)value);
 			else if (type.IsEnum) bw.Write(Convert.ToInt32(value));
 			else if (type == typeof(IVector2)) bw.Write((IVector2)value);
 			else if (type == typeof(FVector2)) bw.Write((FVector2)value);

@@ -820,7 +820,7 @@ namespace Metrogue
 				}
 			}
 
-			moveDelta2 = (Vector2)(this.mapPosition - nextPosition) * 64;
+			pushAwayDelta = (Vector2)(this.mapPosition - nextPosition) * 64;
 			mapPosition = nextPosition;
 			isDisturbed = true;
 			isSleep = false;

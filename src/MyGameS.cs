@@ -119,7 +119,7 @@ namespace Metrogue
             bw.Write(throwByHand);
             // rodItemId is often null, so it uses the null-aware writer matched by
             // ReadNullableString.
-            bw.WriteNull(rodItemId);
+            bw.WriteNullableString(rodItemId);
             bw.Write(summonPosition);
             bw.Write(drawPosition);
         }
@@ -127,7 +127,7 @@ namespace Metrogue
 		/// <summary>
 		/// Returns an empty array rather than null when no logs were saved.
 		/// </summary>
-		public string[] logs2
+		public string[] logsOrEmpty
 		{
 			get
 			{
@@ -233,7 +233,7 @@ namespace Metrogue
 			r.rodItemId = rodItemId;
 			r.summonPosition = summonPosition;
 			r.drawPosition = drawPosition;
-			r.initialLogs = logs2;
+			r.initialLogs = logsOrEmpty;
 			return r;
 		}
 	}
