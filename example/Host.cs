@@ -27,7 +27,7 @@ namespace Example
 		// Manager method name -> the button that calls it and what pressing it does.
 		readonly Dictionary<string, (Button button, Action press)> buttons = new Dictionary<string, (Button, Action)>();
 		// A list's root -> its cursor (shown or not) and the transform whose y marks the selected row.
-		readonly Dictionary<Transform, (GameObject cursor, RectTransform position)> cursors = new Dictionary<Transform, (GameObject, RectTransform)>();
+		readonly Dictionary<Transform, (GameObject cursor, RectTransform row)> cursors = new Dictionary<Transform, (GameObject, RectTransform)>();
 		readonly List<KeyCode> keys = new List<KeyCode>();
 		readonly RectTransform colorListRoot, colorCursor;
 
@@ -76,22 +76,22 @@ namespace Example
 			C("buttonEraseDialog", dialog, "OnClickEraseOnConfirmDialog");
 			C("buttonCancelDialog", dialog, "OnClickCancelOnConfirmDialog");
 
-			var name = F<RectTransform>("CanvasNameInput", null);
-			F<Text>("textTitleNameInput", name);
-			F<Text>("textInfoNameInput", name);
-			F<Text>("textNameNameInput", name);
-			F<RawImage>("imageNamePrefix", name);
-			var input = F<InputField>("inputFieldName", name);
+			var nameInput = F<RectTransform>("CanvasNameInput", null);
+			F<Text>("textTitleNameInput", nameInput);
+			F<Text>("textInfoNameInput", nameInput);
+			F<Text>("textNameNameInput", nameInput);
+			F<RawImage>("imageNamePrefix", nameInput);
+			var input = F<InputField>("inputFieldName", nameInput);
 			input.textComponent = Make("text", input.transform).gameObject.AddComponent<Text>();
-			F<Text>("textInputNameCount", name);
-			F<Text>("textNoticeNameInput", name);
-			C("buttonRandom", name, "OnClickRandom");
-			F<Text>("textColorNameInput", name);
-			F<RawImage>("imageColorPrefix", name);
-			colorListRoot = F<RectTransform>("colorListRoot", name);
-			colorCursor = F<RectTransform>("colorCursor", name);
-			C("buttonStartNameInput", name, "OnClickStart");
-			C("buttonCancelNameInput", name, "OnClickCancel");
+			F<Text>("textInputNameCount", nameInput);
+			F<Text>("textNoticeNameInput", nameInput);
+			C("buttonRandom", nameInput, "OnClickRandom");
+			F<Text>("textColorNameInput", nameInput);
+			F<RawImage>("imageColorPrefix", nameInput);
+			colorListRoot = F<RectTransform>("colorListRoot", nameInput);
+			colorCursor = F<RectTransform>("colorCursor", nameInput);
+			C("buttonStartNameInput", nameInput, "OnClickStart");
+			C("buttonCancelNameInput", nameInput, "OnClickCancel");
 
 			var option = F<RectTransform>("CanvasOption", null);
 			F<Text>("textTitleOptions", option);
@@ -379,7 +379,7 @@ namespace Example
 				// A menu row scrolled out of the 408-unit view is masked.
 				float top = -(((RectTransform)o.transform.parent).anchoredPosition.y + ((RectTransform)o.transform).anchoredPosition.y);
 				if (listed && o.GetComponent<ItemRow>() != null && (top <= -54f || top >= 408f)) { return; }
-				bool selected = listed && c.cursor.activeInHierarchy && Math.Abs(c.position.anchoredPosition.y - ((RectTransform)o.transform).anchoredPosition.y) < 1f;
+				bool selected = listed && c.cursor.activeInHierarchy && Math.Abs(c.row.anchoredPosition.y - ((RectTransform)o.transform).anchoredPosition.y) < 1f;
 				string row = Texts(o);
 				if (row != string.Empty) { sb.Append(selected ? "> " : "  ").AppendLine(row); }
 				return;

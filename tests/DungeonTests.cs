@@ -56,7 +56,7 @@ namespace Tests
 		static void Step(Host host, IVector2 d) => Settle(host, $"drag {d.x * 40} {d.y * 40}");
 
 		// A double tap on the player: the action of its cell, or a rest.
-		static void Tap2(Host host) => Settle(host, "double 0 240");
+		static void DoubleTap(Host host) => Settle(host, "double 0 240");
 
 		static void Settle(Host host, string command)
 		{
@@ -152,7 +152,7 @@ namespace Tests
 			Assert.Equal(32768, G.player.dir);
 			host.Run("tap 0 100");
 			Assert.Equal(16384, G.player.dir);
-			Tap2(host);
+			DoubleTap(host);
 			Assert.Equal((corner, food - 1, turn + 3), (G.player.mapPosition, G.player.food, G.turnCount));
 		}
 
@@ -233,11 +233,11 @@ namespace Tests
 
 			// A sleeping monster in the player's room wakes, comes and attacks. Monster keeps its
 			// attack names from when the class was first used, so they are read from it.
-			var how = (string[])typeof(Monster).GetProperty("attackNameList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			var attackNames = (string[])typeof(Monster).GetProperty("attackNameList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 			var chaser = AddMonster(c + d * 3, 2);
-			Func<string, bool> attacked = name => Log(host).Any(l => l.Contains(name) && l.Contains(how[0]));
+			Func<string, bool> attacked = name => Log(host).Any(l => l.Contains(name) && l.Contains(attackNames[(int)AttackType.Physical]));
 			for (int i = 0; i < 30 && !attacked(chaser.Name); ++i) {
-				Tap2(host);
+				DoubleTap(host);
 			}
 			Assert.True(chaser.isAwake && attacked(chaser.Name));
 			Assert.Equal(1, (chaser.mapPosition - c).axisDistance);
@@ -254,12 +254,12 @@ namespace Tests
 				l => l == F("AttackPlayerStealWho", names[1]),
 				l => l == S("AttackPlayerPoisoned"),
 				l => l == S("AttackPlayerConfused"),
-				l => l.Contains(names[4]) && l.Contains(how[1]),
-				l => l.Contains(names[5]) && l.Contains(how[3]),
+				l => l.Contains(names[4]) && l.Contains(attackNames[(int)AttackType.BreathFire]),
+				l => l.Contains(names[5]) && l.Contains(attackNames[(int)AttackType.MagicBegin]),
 			};
 			var seen = new bool[signs.Length];
 			for (int i = 0; i < 200 && seen.Contains(false); ++i) {
-				Tap2(host);
+				DoubleTap(host);
 				seen = signs.Select((sign, k) => seen[k] || Log(host).Any(sign)).ToArray();
 			}
 			Assert.DoesNotContain(false, seen);
@@ -289,7 +289,7 @@ namespace Tests
 			thief.stolenItem = AddItem("pPower", 1);
 			G.player.items.Remove(thief.stolenItem);
 			for (int i = 0; i < 10 && !thief.isDead; ++i) {
-				Tap2(host);
+				DoubleTap(host);
 			}
 			host.Frames(30);
 			Assert.Contains(G.player.items, i => i.id == "pPower");
@@ -301,26 +301,26 @@ namespace Tests
 			var host = Game();
 			Step(host, Beside(G.map.DownStairsPosition));
 			Assert.Equal(S("GameDownStairs"), Log(host).Last());
-			Tap2(host);
+			DoubleTap(host);
 			Assert.Equal(-1, G.floorLevel);
 			Assert.Equal("～ " + MyGame.GetFloorTextJp(false, -1) + " ～", Log(host).Last());
 			Assert.Contains("B1F", host.Show());
 
 			Step(host, Beside(G.map.UpStairsPosition));
 			Assert.Equal(S("GameUpStairs"), Log(host).Last());
-			Tap2(host);
+			DoubleTap(host);
 			Assert.Equal(0, G.floorLevel);
 			Assert.Equal("～ " + MyGame.GetFloorTextJp(false, 0) + " ～", Log(host).Last());
 
 			Step(host, Beside(G.map.UpStairsPosition));
 			Assert.Equal(S("GameExit"), Log(host).Last());
-			Tap2(host);
+			DoubleTap(host);
 			Assert.Equal(new[] { "  " + S("GameExit2"), " " + S("GameExit1"), S("GameExit0") }, Log(host).TakeLast(3));
 			Assert.False(G.isGameClear);
 
 			AddItem("aExit", 1);
 			int score = G.GetFinalScore();
-			Tap2(host);
+			DoubleTap(host);
 			Assert.True(G.isGameClear);
 			Assert.Equal((1, 30), (G.map.rooms.Count, G.map.Width));
 			Assert.Equal((int)Map.Type.Exit, G.map[G.map.UpStairsPosition]);
@@ -447,7 +447,7 @@ namespace Tests
 				for (int i = 0; i < 20 && !G.player.isDead; ++i) {
 					G.player.hp = 1;
 					G.player.isPoisoned = true;
-					Tap2(host);
+					DoubleTap(host);
 				}
 			};
 			die();

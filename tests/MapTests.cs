@@ -28,7 +28,7 @@ namespace Tests
 			Assert.Equal((int)Map.Type.Outside, map[-1, 0]);
 			Assert.Equal((int)Map.Type.Outside, map[new IVector2(4, 2)]);
 			Assert.Equal((int)Map.Type.Outside, map[0, 3]);
-			Assert.All(map.cells, c => Assert.Equal(0, c));
+			Assert.All(map.cells, c => Assert.Equal((int)Map.Type.Nothing, c));
 		}
 
 		[Fact]

@@ -170,7 +170,7 @@ namespace Tests
 			Tap(host, 5);
 			screen = Lines(host);
 			Assert.Contains("> shield?", screen);
-			Assert.Contains("[x] " + S("GameIdentify") + "50G", screen);
+			Assert.Contains("[x] " + S("GameIdentify") + MyGame.shopIdentifyGold + "G", screen);
 			host.Run("click OnClickShopIdentify");
 			Assert.Equal(110, game.player.gold);
 			Assert.Contains("> wooden shield 37G", Lines(host));
@@ -285,12 +285,12 @@ namespace Tests
 			host.Frames(30);
 
 			game.player.mapPosition = game.map.ShopPosition;
-			game.player.gold = 49;
+			game.player.gold = MyGame.shopIdentifyGold - 1;
 			Open(host, "double 0 240");
 			host.Run("click OnClickItemTab");
 			host.Frames(150);
 			// Sorted on opening: club, bow (equipped), arrows, armour, shield, potions, the unidentified.
-			string sell = S("GameButtonSell"), identify = S("GameIdentify") + "50G";
+			string sell = S("GameButtonSell"), identify = S("GameIdentify") + MyGame.shopIdentifyGold + "G";
 			Tap(host, 1);
 			Assert.Contains("[ ] " + sell, Lines(host));
 			Tap(host, 2);
@@ -299,7 +299,7 @@ namespace Tests
 			var screen = Lines(host);
 			Assert.Contains("[ ] " + sell, screen);
 			Assert.Contains("[ ] " + identify, screen);
-			game.player.gold = 50;
+			game.player.gold = MyGame.shopIdentifyGold;
 			host.Frame();
 			Assert.Contains("[x] " + identify, Lines(host));
 		}
