@@ -40,10 +40,11 @@ namespace Tests
 
 		static string[] Lines(Host host) => host.Show().Split('\n', StringSplitOptions.RemoveEmptyEntries);
 
-		// A drag that walks the player one cell into the room it stands in.
+		// A drag that walks the player one cell onto a neighbour it can enter by the game's own
+		// rule, Map.isMovable: a room, corridor, stairs, hole or shop cell.
 		static string Step()
 		{
-			var v = Dir4Vector.vectors.First(d => Manager.game.map[Manager.game.player.mapPosition + d] == (int)Map.Type.Room);
+			var v = Dir4Vector.vectors.First(d => Map.isMovable(Manager.game.map[Manager.game.player.mapPosition + d]));
 			return "drag " + v.x * 100 + " " + v.y * 100;
 		}
 
