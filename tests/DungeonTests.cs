@@ -67,10 +67,11 @@ namespace Tests
 			}
 		}
 
-		// The player put on a room cell beside p (p reached by a step toward the returned direction).
+		// The player put on a cell beside p that it can enter by the game's own rule, Map.isMovable
+		// (p reached by a step toward the returned direction).
 		static IVector2 Beside(IVector2 p)
 		{
-			var d = Dir4Vector.vectors.First(v => G.map[p - v] == (int)Map.Type.Room);
+			var d = Dir4Vector.vectors.First(v => Map.isMovable(G.map[p - v]));
 			Put(p - d);
 			return d;
 		}
